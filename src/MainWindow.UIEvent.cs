@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace ElmeZa.UI
+{
+    public partial class MainWindow : Window
+    {
+      
+    }
+} // namespace ElmeZa.UI
