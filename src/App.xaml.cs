@@ -3,21 +3,8 @@ using System.Linq;
 using System.Reflection;
 using System.Timers;
 using System.Windows;
-using ElmeZa.UI.WindowsView.Home;
-using ElmeZa.UI.WindowsView.Audio;
-using ElmeZa.UI.WindowsView.About;
-using ElmeZa.UI.WindowsView.FnKey;
-using ElmeZa.UI.WindowsView.Setting;
 using System.Windows.Controls;
 using System.Runtime.InteropServices;
-using ElmeZa.UI.WindowsView.Mic;
-using ElmeZa.UI.WindowsView.Light;
-using ElmeZa.UI.WindowsView.Common;
-using ElmeZa.UI.WindowsView.Common;
-using CustomUserSetting.Service;
-using ElmeZa.UI.WindowsView.FactoryTest;
-using ElmeZa.UI.WindowsView.HelpUpgrade;
-using ElmeZa.UI.WindowsView.Utils;
 
 namespace ElmeZa.UI
 {

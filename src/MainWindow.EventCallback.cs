@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Zalrerel.VelvoniaSDK;
+using static Zalrerel.VelvoniaSDK;
 using ElmeZa.UI.ControlWindow;
 using ElmeZa.UI.ControlWindow.Content;
 using ElmeZa.UI.Driver;

@@ -17,8 +17,8 @@ using ElmeZa.UI.Helpers.Keyboard;
 using ElmeZa.UI.UserControls;
 using ElmeZa.UI.UserControls.EndpointControl;
 using ElmeZa.UI.UserControls.GlobalProfile;
-using Zalrerel.CmHidra;
-using Zalrerel.VelvoniaSDK;
+using static Zalrerel.CmHidra;
+using static Zalrerel.VelvoniaSDK;
 
 namespace ElmeZa.UI
 {

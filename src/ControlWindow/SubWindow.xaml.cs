@@ -10,9 +10,7 @@ using ElmeZa.UI.ControlWindow.Content;
 using ElmeZa.UI.ControlWindow.Content.LED;
 using ElmeZa.UI.Driver;
 using ElmeZa.UI.Driver.DeviceInfo;
-using ElmeZa.UI.Driver.PnpEvent;
 using ElmeZa.UI.EffectControls;
-using ElmeZa.UI.Extension.EnumDescription;
 using ElmeZa.UI.Helpers;
 using ElmeZa.UI.UserControls;
 using static ElmeZa.UI.ControlWindow.Content.WindowConstantDefinition;
@@ -116,7 +114,7 @@ namespace ElmeZa.UI.ControlWindow
                 var cnt = VisualTreeHelper.GetChildrenCount(Grid_Content);
                 for (int i = 0; i < cnt; i++)
                 {
-                    if (VisualTreeHelper.GetChild(Grid_Content, i) is IUsrCtrlProperty groupBox)
+                    if (VisualTreeHelper.GetChild(Grid_Content, i) is WindowConstantDefinition.IUsrCtrlProperty groupBox)
                     {
                         groupBox.UpdateUI();
                     }

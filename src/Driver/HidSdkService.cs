@@ -1,4 +1,4 @@
-using Zalrerel.CmHidra;
+using static Zalrerel.CmHidra;
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;

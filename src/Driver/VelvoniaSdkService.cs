@@ -1,5 +1,5 @@
 using System;
-using Zalrerel.VelvoniaSDK;
+using static Zalrerel.VelvoniaSDK;
 using ElmeZa.UI.Driver.CmVelvonia;
 using ElmeZa.UI.Helpers;
 

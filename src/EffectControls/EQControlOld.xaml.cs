@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ElmeZa.UI.Driver;
 using Newtonsoft.Json;
-using ElmeZa.UI.SubWindows;
 
 namespace ElmeZa.UI.EffectControls
 {

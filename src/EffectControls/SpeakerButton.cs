@@ -1,4 +1,4 @@
-using Zalrerel.VelvoniaSDK;
+using static Zalrerel.VelvoniaSDK;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using ElmeZa.UI.Driver;
-using ElmeZa.UI.Driver.Interface;
 
 namespace ElmeZa.UI.EffectControls
 {

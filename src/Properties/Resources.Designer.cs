@@ -56,5 +56,41 @@ namespace ElmeZa.UI.Properties {
                 return ((System.Drawing.Icon)(obj));
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Solid.
+        /// </summary>
+        public static string Combobox_Mode_0 {
+            get {
+                return ResourceManager.GetString("Combobox_Mode_0", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sequential.
+        /// </summary>
+        public static string Combobox_Mode_1 {
+            get {
+                return ResourceManager.GetString("Combobox_Mode_1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zigzag.
+        /// </summary>
+        public static string Combobox_Mode_2 {
+            get {
+                return ResourceManager.GetString("Combobox_Mode_2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Audio Reactive.
+        /// </summary>
+        public static string Combobox_Mode_3 {
+            get {
+                return ResourceManager.GetString("Combobox_Mode_3", resourceCulture);
+            }
+        }
     }
 }

@@ -1,4 +1,4 @@
-using Zalrerel.VelvoniaSDK;
+using static Zalrerel.VelvoniaSDK;
 using System.Windows;
 using System.Windows.Controls;
 using ElmeZa.UI.EffectControls;

@@ -1,10 +1,8 @@
 using System;
 using System.Windows.Controls;
 using System.Windows;
-using Zalrerel.VelvoniaSDK;
-using ElmeZa.Res.Lang;
+using static Zalrerel.VelvoniaSDK;
 using ElmeZa.UI.Driver;
-using ElmeZa.UI.Device;
 using ElmeZa.UI.EffectControls.MagicVoice2;
 using ElmeZa.UI.EffectControls;
 using ElmeZa.UI.EffectControls.RecordingEffect;
@@ -52,9 +50,9 @@ namespace ElmeZa.UI.UserControls
 
         private void EffectSwitchControl_Loaded(object sender, RoutedEventArgs e)
         {
-            if (EffectType == EffectSwitchType.VELVONIA)
+            if (EffectType == EffectSwitchType.GenericEffect)
             {
-                // The property key is filled in only for VELVONIA and MagicVoice2; for RecordingEffect
+                // The property key is filled in only for GenericEffect and MagicVoice2; for RecordingEffect
                 // it stays null.
                 DriverInstance.getInstance().GetPropertyKeyName(dataFlow, licenseCategoryObj, ref propertyKeyName);
             }
@@ -79,7 +77,7 @@ namespace ElmeZa.UI.UserControls
             string effectName = "";
             string effectToolTip = "";
 
-            if (EffectType == EffectSwitchType.VELVONIA)
+            if (EffectType == EffectSwitchType.GenericEffect)
             {
                 // Substring(4) drops the first four characters of the enum name, e.g.
                 // CLC_Equalizer10Bands gives Effect_ShortName_Equalizer10Bands; a name shorter
@@ -122,7 +120,7 @@ namespace ElmeZa.UI.UserControls
         {
             var isChecked = false;
 
-            if (EffectType == EffectSwitchType.VELVONIA)
+            if (EffectType == EffectSwitchType.GenericEffect)
             {
                 // If the read fails the box stays unchecked; only a value of exactly 1 counts as
                 // on.
@@ -152,7 +150,7 @@ namespace ElmeZa.UI.UserControls
         {
             bool newState = CheckBox_EffectSwitch.IsChecked.Value;
 
-            if (EffectType == EffectSwitchType.VELVONIA)
+            if (EffectType == EffectSwitchType.GenericEffect)
             {
                 var value = newState ? 1 : 0;
 

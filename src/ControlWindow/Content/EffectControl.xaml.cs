@@ -146,7 +146,7 @@ namespace ElmeZa.UI.ControlWindow.Content
                     }
                     else if (EffectList[i] == Zalrerel.VelvoniaSDK.CmLicenseCategory.CLC_HeadTracking)
                     {
-                        EffectContainerControl effect = new(new HeadTracking.HeadTrackingControl(_devInfo.audEndptUID));
+                        EffectContainerControl effect = new(new EffectControls.HeadTracking.HeadTrackingControl(_devInfo.audEndptUID));
                         AddEffectToPanel(effect);
                     }
                     else if (EffectList[i] == Zalrerel.VelvoniaSDK.CmLicenseCategory.CLC_MCJT)
@@ -166,7 +166,7 @@ namespace ElmeZa.UI.ControlWindow.Content
                     _devInfo.licenseCategoryList.Contains(Zalrerel.VelvoniaSDK.CmLicenseCategory.CLC_LDR) &&
                     _devInfo.licenseCategoryList.Contains(Zalrerel.VelvoniaSDK.CmLicenseCategory.CLC_AINoiseReduction))
                 {
-                    EffectContainerControl effect = new(new RecordingEffect.RecordingEffectControl(_devInfo.audEndptUID));
+                    EffectContainerControl effect = new(new EffectControls.RecordingEffect.RecordingEffectControl(_devInfo.audEndptUID));
                     AddEffectToPanel(effect);
                 }
 
@@ -174,7 +174,7 @@ namespace ElmeZa.UI.ControlWindow.Content
                 // in the ordered list.
                 if (EffectList.Contains(Zalrerel.VelvoniaSDK.CmLicenseCategory.CLC_AIMagicVoice))
                 {
-                    EffectContainerControl effect = new(new MagicVoice2.MagicVoice2Control(_devInfo.audEndptUID));
+                    EffectContainerControl effect = new(new EffectControls.MagicVoice2.MagicVoice2Control(_devInfo.audEndptUID));
                     AddEffectToPanel(effect);
                 }
 

@@ -1,4 +1,4 @@
-using Zalrerel.FirmwareUpdateSDK;
+using static Zalrerel.FirmwareUpdateSDK;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -220,14 +220,14 @@ namespace ElmeZa.UI.Driver.CmVelvonia
         }
         /// <summary>
         /// The SDK call reports only a bool here, so the error code is built from it: true gives
-        /// CE_OK, false gives CE_NOK, with no finer detail.
+        /// CE_OK, false gives CE_UnknownError, with no finer detail.
         /// </summary>
         public bool ToCSWrappedArray(CmDataType cmDatType, int arrLen, IntPtr arrDat, out object csArrDat, out CmErr cmErr)
         {
             // Set before the call so the out value starts as null.
             csArrDat = null;
             bool rst = Zalrerel.VelvoniaSDK.ToCSWrappedArray(cmDatType, arrLen, arrDat, out csArrDat);
-            cmErr = rst ? CmErr.CE_OK : CmErr.CE_NOK;
+            cmErr = rst ? CmErr.CE_OK : CmErr.CE_UnknownError;
             return rst;
         }
     }

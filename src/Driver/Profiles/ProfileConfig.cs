@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using static ElmeZa.UI.Driver.Profiles.ProfileHelper;
 using System.Collections.Generic;
 
 namespace ElmeZa.UI.Driver.Profiles

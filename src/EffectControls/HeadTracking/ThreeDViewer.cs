@@ -16,11 +16,8 @@ using WPFMessageBoxImage = System.Windows.MessageBoxImage;
 using WPFWindow = System.Windows.Window;
 using ElmeZa.UI.EffectControls.HeadTracking;
 
-using XYZ.device;
-using XYZ.imagedataset;
 using XYZ.model.geom;
 using XYZ.MeshInOut;
-using XYZ.MeshRedundancyRemove;
 
 namespace ElmeZa.UI.EffectControls.HeadTracking
 {
@@ -81,7 +78,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
             GL.Clear(ClearBufferMask.ColorBufferBit);
 
             GL.Enable(EnableCap.Blend);
-            GL.BlendFunc(BlendingFactor.SrcAlpha, BlendingFactor.OneMinusSrcAlpha);
+            GL.BlendFunc(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
             GL.ClearColor(Color.FromArgb(10,16,28));  
             GL.MatrixMode(MatrixMode.Modelview);
             GL.LoadIdentity();

@@ -1,4 +1,4 @@
-using Zalrerel.VelvoniaSDK;
+using static Zalrerel.VelvoniaSDK;
 using Newtonsoft.Json.Linq;
 using System.CodeDom;
 using System.Windows;

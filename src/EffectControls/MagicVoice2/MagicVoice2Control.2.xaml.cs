@@ -1,4 +1,4 @@
-using Zalrerel.VelvoniaSDK;
+using static Zalrerel.VelvoniaSDK;
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ElmeZa.UI.Driver;
 using ElmeZa.UI.Helpers;
-using static ElmeZa.VelvoniaDevicesHandler;
 
 namespace ElmeZa.UI.EffectControls.MagicVoice2
 {
@@ -125,7 +124,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
             {
                 chkListen.IsChecked = false;
             }
-            if (_sdkService.GetProperty(_audioUid, "VolumeLevelScalar", out var volume, new int[] { -1 }))
+            if (_sdkService.GetProperty(_audioUid, "VolumeLevelScalar", out float[] volume, new int[] { -1 }))
             {
                 // The device volume is a 0..1 scalar shown as a whole percentage, for example
                 // 0.456 gives 46.
@@ -700,7 +699,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
         {
             // This runs on a timer thread every 100 ms, so the meter update is marshalled to the
             // UI thread.
-            _sdkService.GetProperty(_audioUid, "PeakValue", out var volume, new int[] { -1 });
+            _sdkService.GetProperty(_audioUid, "PeakValue", out float[] volume, new int[] { -1 });
             UpdatePeakMeterValue(volume[0]);
         }
 

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 using System.Diagnostics;
 using System.Threading;
-using Zalrerel.VelvoniaSDK;
+using static Zalrerel.VelvoniaSDK;
 using ElmeZa.UI.Driver;
 using System.Windows;
 using System.Windows.Controls;

@@ -163,7 +163,7 @@ namespace ElmeZa.UI.EffectControls.RecordingEffect
         /// </summary>
         public int GetProperty(string key, ref int outValue)
         {
-            if (_sdkService.GetProperty(_audioUid, key, out var value))
+            if (_sdkService.GetProperty(_audioUid, key, out int value))
             {
                 outValue = value;
                 return 0;

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using ElmeZa.UI.Driver;
-using ElmeZa.UI.Driver.Devices;
 using ElmeZa.UI.Driver.Profiles;
 using ElmeZa.UI.Helpers;
 

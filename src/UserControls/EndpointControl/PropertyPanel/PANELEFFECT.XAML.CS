@@ -1,4 +1,4 @@
-using Zalrerel.VelvoniaSDK;
+using static Zalrerel.VelvoniaSDK;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -126,7 +126,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
             {
                 foreach (CmLicenseCategory entry in this._jackDev.licenseCategoryList)
                 {
-                    if (entry != CmLicenseCategory.CLC_AIMagicVoiceLite)
+                    if (entry != CmLicenseCategory.CLC_AIMagicVoice)
                     {
                         string propName = "";
                         DriverInstance.getInstance().GetPropertyKeyName(this._jackDev.dataFlow, entry, ref propName);

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Zalrerel.VelvoniaSDK;
+using static Zalrerel.VelvoniaSDK;
 using ElmeZa.UI.Driver;
 using ElmeZa.UI.Driver.DeviceInfo;
 
@@ -51,7 +51,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
         private void InitJackIcon()
         {
             /// 新版且舊版的引擎會有bug導致有些預設裝置比例為0.這種情農視為預設為Speaker與Microphone
-            if (this._jackDev.jackType != CmJackType.CJT_Undefined)
+            if (this._jackDev.jackType != CmJackType.CJT_Unknown)
             {
                 switch (this._jackDev.jackType)
                 {

@@ -5,7 +5,7 @@ using ElmeZa.UI.ControlWindow;
 using ElmeZa.UI.Driver.DeviceInfo;
 using ElmeZa.UI.Helpers;
 using System.Windows;
-using Zalrerel.VelvoniaSDK;
+using static Zalrerel.VelvoniaSDK;
 
 namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel;
 

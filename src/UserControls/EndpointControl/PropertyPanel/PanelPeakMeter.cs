@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using ElmeZa.UI.Driver;
 using ElmeZa.UI.Helpers;
 using System.Threading;
-using Zalrerel.VelvoniaSDK;
+using static Zalrerel.VelvoniaSDK;
 using NAudio.CoreAudioApi;
 using static System.Net.Mime.MediaTypeNames;
 using System.Reflection.Emit;

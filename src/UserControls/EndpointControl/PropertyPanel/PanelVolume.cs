@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using Zalrerel.VelvoniaSDK;
+using static Zalrerel.VelvoniaSDK;
 using ElmeZa.UI.Driver;
 
 namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
