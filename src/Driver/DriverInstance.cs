@@ -71,6 +71,8 @@ namespace ElmeZa.UI.Driver
                 {
                     string userFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Assembly.GetExecutingAssembly().GetName().Name);
                     _instance = new DriverInstance(null, null, null, userFolder);
+                    // Only the program's own instance touches the application's resources.
+                    _instance.LoadLanguage(_instance.GetCurrentLang());
                 }
                 return _instance;
             }
@@ -299,6 +301,17 @@ namespace ElmeZa.UI.Driver
             lock (batteryDict)
             {
                 return batteryDict.TryGetValue(hidUid, out BatteryStatus battery) ? battery : new BatteryStatus();
+            }
+        }
+
+        /// <summary>
+        /// Recenters head tracking on every jack that has it.
+        /// </summary>
+        public void HeadTrackingReset()
+        {
+            foreach (JackDeviceInfo jack in jackDeviceList.Where(x => x.licenseCategoryList.Contains(CmLicenseCategory.CLC_HeadTracking)))
+            {
+                VelvoniaSdkService.SetProperty(jack.audEndptUID, "HeadTracking_Reset", 1);
             }
         }
 
