@@ -63,6 +63,8 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
 
         private void Window_Unloaded(object sender, RoutedEventArgs e)
         {
+            // Closing by the title bar's button hides the highlights too.
+            htGuide.Visibility = Visibility.Hidden;
             mediaPlayer?.Stop();
             mediaPlayer?.Close();
         }
