@@ -252,7 +252,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
             else
             {
                 // On disable, noise reduction is switched off unless the recording effect is
-                // enabled with MIC_NR as its last mode. In that case it stays on so that effect
+                // enabled with AINR as its last mode. In that case it stays on so that effect
                 // keeps working.
                 bool needToTurnOffNR = true;
                 RecordingEffectHandler recordingEffectHandler = new RecordingEffectHandler(_audioUid);
@@ -261,7 +261,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
                 {
                     needToTurnOffNR = false;
                 }
-                else if (recordingEffectHandler.GetLastMode() != RecordingEffectMode.MIC_NR)
+                else if (recordingEffectHandler.GetLastMode() != RecordingEffectMode.AINR)
                 {
                     needToTurnOffNR = false;
                 }
@@ -472,7 +472,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
         {
             // Writing 1 marks the estimation as not done, so GetDefaultPitchValue falls back to
             // the gender table.
-            return ToolsHelper.SetRegistryDataInt(RVC_REG_SUB_KEY, "PitchEstResult", "1");
+            return ToolsHelper.SetRegistryDataInt(RVC_REG_SUB_KEY, "PitchEstResult", 1);
         }
 
         /// <summary>

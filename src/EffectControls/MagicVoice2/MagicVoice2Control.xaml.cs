@@ -55,6 +55,8 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
             InitializeComponent();
 
             iniMagicVoice2 = DriverInstance.getInstance().iniMagicVoice2;
+            ucWarningDialog.iniFile = iniMagicVoice2;
+            ucPowerSettings.iniFile = iniMagicVoice2;
             magicVoice2Handler = new MagicVoice2Handler(_audioUid);
             // On a handler error the constructor stops here, so no meter timer is created and the
             // controls stay disabled behind the error dialog.
