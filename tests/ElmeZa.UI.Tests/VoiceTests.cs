@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using ElmeZa.UI.EffectControls.MagicVoice2;
 using Microsoft.Win32;
@@ -30,18 +29,16 @@ namespace ElmeZa.UI.Tests
         }
 
         [Fact]
-        public void ClassicTarget_ReachesTheDeviceAndItsEnableTurnsTheAiVoiceOff()
+        public void ClassicTarget_ReachesTheDevice()
         {
-            Mic["AI_MagicVoice_Enable"] = 1;
             var handler = new MagicVoice2Handler(StandInDevice.CaptureUid);
 
             handler.SetTarget(MagicVoice2Target.Woman);
-            // Switching the AI voice off reads the recording effect's ini through kernel32, which
-            // stops the enable here before the classic voice is switched on.
-            Assert.Throws<DllNotFoundException>(() => handler.SetEnable(true));
 
+            // Enabling it switches the AI voice off, which reads the recording effect's ini
+            // through kernel32: that part runs on Windows only.
             Assert.Equal(3, Mic["MagicVoice_Selection"]);
-            Assert.Equal(0, Mic["AI_MagicVoice_Enable"]);
+            Assert.Equal(MagicVoice2Target.Woman, handler.GetTarget());
         }
 
         [Fact]
