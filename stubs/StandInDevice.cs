@@ -126,12 +126,16 @@ namespace StandIn
         {
             switch (license)
             {
-                case CmLicenseCategory.CLC_Equalizer10Bands: return new[] { flow == CmDataFlow.CDF_Capture ? "MicEQ_Enable" : "Enable_EQ_GFX" };
+                case CmLicenseCategory.CLC_Equalizer10Bands:
+                    return flow == CmDataFlow.CDF_Capture
+                        ? new[] { "MicEQ_Enable" }.Concat(Bands(Constant.MicEQBandGain, Constant.MicEQBandFrequency, Constant.MicEQBandQ, Constant.MicEQBandFilter)).ToArray()
+                        : new[] { "Enable_EQ_GFX" }.Concat(Bands(Constant.EQBandGain)).ToArray();
                 case CmLicenseCategory.CLC_SpeakerShifter: return new[] { "Enable_SS_LFX" };
                 case CmLicenseCategory.CLC_VelvoniaSurroundHeadphone: return new[] { "Enable_CONLAB_HPSPK_LFX", "CONLAB_HPSPK_MODE", "CONLAB_HPSPK_ROOMSIZE" };
-                case CmLicenseCategory.CLC_AINoiseReduction: return new[] { flow == CmDataFlow.CDF_Capture ? "AI_NR_Enable" : "AI_Playback_NR_Enable" };
+                case CmLicenseCategory.CLC_AINoiseReduction:
+                    return flow == CmDataFlow.CDF_Capture ? new[] { "AI_NR_Enable", Constant.AINRCaptureLevel } : new[] { "AI_Playback_NR_Enable", Constant.AINRPlaybackLevel };
                 case CmLicenseCategory.CLC_HeadTracking: return new[] { "HeadTracking_Enable", "HeadTracking_Reverb_Enable", "HeadTracking_Orientation_Enable", "HeadTracking_Reset" };
-                case CmLicenseCategory.CLC_NoiseReduction: return new[] { "NR_Enable" };
+                case CmLicenseCategory.CLC_NoiseReduction: return new[] { "NR_Enable", Constant.NRLevel };
                 case CmLicenseCategory.CLC_HDNoiseReduction: return new[] { "HD_NR_Enable" };
                 case CmLicenseCategory.CLC_Compressor: return new[] { "Compressor_Enable", "Compressor_Threshold", "Compressor_Ratio", "Compressor_KneeWidth", "Compressor_MakeUpGain", "Compressor_AttackTime", "Compressor_ReleaseTime" };
                 case CmLicenseCategory.CLC_NoiseGate: return new[] { "NoiseGate_Enable" };
@@ -139,6 +143,14 @@ namespace StandIn
                 case CmLicenseCategory.CLC_AIMagicVoice: return new[] { "AI_MagicVoice_Enable", "AI_MagicVoice_TargetIndex", "AI_MagicVoice_Pitch", "AI_MagicVoice_DebugMode" };
                 default: return new string[0];
             }
+        }
+
+        /// <summary>
+        /// The per-band properties of an equalizer, bands 1 to 10.
+        /// </summary>
+        private static IEnumerable<string> Bands(params string[] formats)
+        {
+            return Enumerable.Range(1, 10).SelectMany(no => formats.Select(f => string.Format(f, no)));
         }
 
         /// <summary>

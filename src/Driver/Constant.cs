@@ -1,8 +1,9 @@
 namespace ElmeZa.UI.Driver
 {
     /// <summary>
-    /// The property names DriverInstance reads when it discovers the devices. The audio endpoint
-    /// names are read through VelvoniaSdkService, the USB names through all three services.
+    /// SDK property names that no other file names: those DriverInstance reads when it discovers
+    /// the devices (the audio endpoint names through VelvoniaSdkService, the USB names through all
+    /// three services), and the effect settings that the panels and the profiles share.
     /// </summary>
     public static class Constant
     {
@@ -42,5 +43,25 @@ namespace ElmeZa.UI.Driver
         /// int[], the HIDEffect codes the device handles.
         /// </summary>
         public const string SupportedHIDEffect = "SupportedHIDEffect";
+
+        // Effect settings that no panel named: formats take the band number, 1 to 10.
+        /// <summary>
+        /// int, the gain in dB of a band of the playback equalizer.
+        /// </summary>
+        public const string EQBandGain = "EQ_GFX_Band{0}_Gain";
+        /// <summary>
+        /// int, a band of the microphone equalizer: gain in dB, frequency in Hz, quality factor and
+        /// filter type, as EqBandSettings holds them.
+        /// </summary>
+        public const string MicEQBandGain = "MicEQ_Band{0}_Gain";
+        public const string MicEQBandFrequency = "MicEQ_Band{0}_Frequency";
+        public const string MicEQBandQ = "MicEQ_Band{0}_Q";
+        public const string MicEQBandFilter = "MicEQ_Band{0}_Filter";
+        /// <summary>
+        /// int, the strength of noise reduction: AI on playback and capture, and the plain one.
+        /// </summary>
+        public const string AINRPlaybackLevel = "AI_Playback_NR_Level";
+        public const string AINRCaptureLevel = "AI_NR_Level";
+        public const string NRLevel = "NR_Level";
     }
 }

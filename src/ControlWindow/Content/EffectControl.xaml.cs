@@ -182,7 +182,7 @@ namespace ElmeZa.UI.ControlWindow.Content
                 {
                     if (EffectList[i] == Zalrerel.VelvoniaSDK.CmLicenseCategory.CLC_Equalizer10Bands)
                     {
-                        EffectContainerControl effect = new(new MicEQControl(_devInfo.audEndptUID));
+                        EffectContainerControl effect = new(new EffectControls.Equalizer.EQControl(_devInfo.audEndptUID));
                         AddEffectToPanel(effect);
                     }
                     else if (EffectList[i] == Zalrerel.VelvoniaSDK.CmLicenseCategory.CLC_VelvoniaSingFX_Echo)
