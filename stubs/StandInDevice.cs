@@ -130,7 +130,8 @@ namespace StandIn
                     return flow == CmDataFlow.CDF_Capture
                         ? new[] { "MicEQ_Enable" }.Concat(Bands(Constant.MicEQBandGain, Constant.MicEQBandFrequency, Constant.MicEQBandQ, Constant.MicEQBandFilter)).ToArray()
                         : new[] { "Enable_EQ_GFX" }.Concat(Bands(Constant.EQBandGain)).ToArray();
-                case CmLicenseCategory.CLC_SpeakerShifter: return new[] { "Enable_SS_LFX" };
+                case CmLicenseCategory.CLC_SpeakerShifter:
+                    return new[] { "Enable_SS_LFX" }.Concat(new[] { "LF", "RF", "LS", "RS", "LB", "RB", "C", "LFE" }.SelectMany(s => new[] { "SS_" + s + "_ANGLE", "SS_" + s + "_DIST" })).ToArray();
                 case CmLicenseCategory.CLC_VelvoniaSurroundHeadphone: return new[] { "Enable_CONLAB_HPSPK_LFX", "CONLAB_HPSPK_MODE", "CONLAB_HPSPK_ROOMSIZE" };
                 case CmLicenseCategory.CLC_AINoiseReduction:
                     return flow == CmDataFlow.CDF_Capture ? new[] { "AI_NR_Enable", Constant.AINRCaptureLevel } : new[] { "AI_Playback_NR_Enable", Constant.AINRPlaybackLevel };

@@ -109,6 +109,68 @@ namespace ElmeZa.UI.ControlGraphicEffect
     }
 
     /// <summary>
+    /// The vertical twin of HScrollViewerAnimation: wheel steps animate the vertical offset and
+    /// build on the target of the previous step.
+    /// </summary>
+    public class ScrollViewerAnimation : ScrollViewer
+    {
+        double lastLocation;
+
+        public ScrollViewerAnimation()
+        {
+            this.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
+            this.HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled;
+
+            this._scrollTemplateTimer = new System.Windows.Threading.DispatcherTimer()
+            {
+                Interval = TimeSpan.FromMilliseconds(100)
+            };
+            this._scrollTemplateTimer.Tick += OnScrollTemplateLoaded;
+            this._scrollTemplateTimer.Start();
+        }
+
+        private System.Windows.Threading.DispatcherTimer _scrollTemplateTimer;
+
+        private void OnScrollTemplateLoaded(object sender, EventArgs e)
+        {
+            System.Windows.Controls.Primitives.ScrollBar scrollBar = (System.Windows.Controls.Primitives.ScrollBar)this.Template.FindName("PART_VerticalScrollBar", this);
+            if (scrollBar != null)
+            {
+                scrollBar.MouseMove += vertScrollBarMouseMove;
+
+                this._scrollTemplateTimer.Stop();
+                this._scrollTemplateTimer = null;
+            }
+        }
+
+        void vertScrollBarMouseMove(object sender, MouseEventArgs e)
+        {
+            lastLocation = this.VerticalOffset;
+        }
+
+        protected override void OnMouseWheel(MouseWheelEventArgs e)
+        {
+            double to = Math.Max(0, Math.Min(lastLocation - e.Delta, this.ScrollableHeight));
+
+            ScrollToVerticalOffset(lastLocation);
+
+            this.BeginAnimation(ScrollViewerBehavior.VerticalOffsetProperty, null);
+            DoubleAnimation animation = new DoubleAnimation
+            {
+                EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut },
+                From = this.VerticalOffset,
+                To = to,
+                Duration = TimeSpan.FromMilliseconds(400)
+            };
+            this.BeginAnimation(ScrollViewerBehavior.VerticalOffsetProperty, animation);
+
+            lastLocation = to;
+
+            e.Handled = true;
+        }
+    }
+
+    /// <summary>
     /// ScrollViewer.HorizontalOffset is read-only, so animations target this attached double, and
     /// each change is passed to ScrollToHorizontalOffset. Elements that are not ScrollViewers only
     /// store it.

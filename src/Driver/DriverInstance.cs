@@ -99,6 +99,7 @@ namespace ElmeZa.UI.Driver
             ledSdkService = new LedSdkService(() => configManager.jsonAppConfig.LEDControlDevice_VID, ledSdk);
             iniMagicVoice2 = new IniFileHelper(Path.Combine(userFolder, "MagicVoice2.ini"));
             iniRecordingEffect = new IniFileHelper(Path.Combine(userFolder, "RecordingEffect.ini"));
+            LoadProfiles();
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using ElmeZa.UI.Driver;
+using ElmeZa.UI.Driver.Profiles;
 
 namespace ElmeZa.UI.EffectControls
 {
@@ -50,27 +51,7 @@ namespace ElmeZa.UI.EffectControls
         /// Maps each gain step to the distance value stored in the device. The lookup in OnLoad
         /// relies on each distance appearing only once.
         /// </summary>
-        private Dictionary<int, int> dicGainDistance = new Dictionary<int, int>()
-        {
-            {  -13, 50 },
-            {  -12, 47 },
-            {  -11, 44 },
-            {  -10, 42 },
-            {  -9, 40 },
-            {  -8, 37 },
-            {  -7, 35 },
-            {  -6, 33 },
-            {  -5, 31 },
-            {  -4, 30 },
-            {  -3, 28 },
-            {  -2, 26 },
-            {  -1, 25 },
-            {  0, 24 },
-            {  1, 22 },
-            {  2, 21 },
-            {  3, 20 },
-            {  4, 19 },
-        };
+        private Dictionary<int, int> dicGainDistance = ProfileHelper.GainDistance;
 
         private int _gain = -4;
 
