@@ -53,6 +53,7 @@ namespace ElmeZa.UI.ControlWindow.Content
 		public FirmwareUpdate(CmFirmwareIC cmFirmwareIC)
 		{
 			this.InitializeComponent();
+			this.Name = "FirmwareUpdate";
 			this.cmFirmwareIC = cmFirmwareIC;
 
 			// CM2025 takes its VID, PID and battery threshold from the driver; CM2206 looks for
@@ -411,7 +412,7 @@ namespace ElmeZa.UI.ControlWindow.Content
 
 		public static readonly string DemoAppDir = Path.GetDirectoryName(FirmwareUpdate.DemoAppPath);
 
-		public static readonly string FirmwareUpdateSDKPath = Path.Combine(FirmwareUpdate.DemoAppDir, "DLLs/CmFirmwareUpdateSDK.dll");
+		public static readonly string FirmwareUpdateSDKPath = Path.Combine(FirmwareUpdate.DemoAppDir, FirmwareUpdateSDK.DLLPath);
 
 		public static readonly Version FirmwareUpdateSDKVersion = new Version(FileVersionInfo.GetVersionInfo(FirmwareUpdate.FirmwareUpdateSDKPath).FileVersion);
 
