@@ -17,9 +17,9 @@ namespace ElmeZa.UI
         public static event Action OnSingleInstanceWakeUp;
 
         /// <summary>
-        /// The instance check runs before the driver is created and before base.OnStartup opens
-        /// MainWindow through StartupUri. A second launch therefore only signals the first one and
-        /// shuts down.
+        /// The instance check runs before the driver is created. A second launch only signals the
+        /// first one and shuts down; it clears StartupUri, which WPF would still open after
+        /// OnStartup.
         /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         { 
@@ -27,6 +27,7 @@ namespace ElmeZa.UI
             if (!_singleInstance.TryStart())
             {
                 _singleInstance.NotifyExistingInstance();
+                StartupUri = null;
                 Shutdown();
                 return;
             }

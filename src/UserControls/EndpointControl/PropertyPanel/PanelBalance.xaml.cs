@@ -197,7 +197,7 @@ public partial class PanelBalance : UserControl
 
         // Every channel is first reset to master volume, so only the side being reduced differs
         // afterwards.
-        for (channel = 0; channel <= _channelCount; ++channel) {
+        for (channel = 0; channel < _channelCount; ++channel) {
             _sdkService.SetProperty(_audioUid, "VolumeLevelScalar", new ChannelVolume { Channel = channel, Volume = vol[0] });
         }
 

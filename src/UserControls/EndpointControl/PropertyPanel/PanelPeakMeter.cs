@@ -87,11 +87,12 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
             });
         }
         /// <summary>
-        /// Runs on the timer thread. While the panel is not Visible, no SDK query is made.
+        /// Runs on the timer thread. While the panel is not Visible, no SDK query is made; the
+        /// visibility is read on the UI thread, the only one that may read it.
         /// </summary>
         private void RefreshPeakMeter()
         {
-            if (this.Visibility == Visibility.Visible)
+            if (this.Dispatcher.Invoke(() => this.Visibility) == Visibility.Visible)
             {
                 if (_isMono == true)
                 {
