@@ -57,6 +57,11 @@ namespace ElmeZa.UI.EffectControls.Equalizer
         /// While the device values are read, the band changes they cause are not written back.
         /// </summary>
         private bool _isRefreshing;
+        /// <summary>
+        /// While a preset or a set is applied band by band, the preset match and the curve wait
+        /// for the last band.
+        /// </summary>
+        private bool _isApplying;
         private bool _enable;
         private int _presetIndex = -1;
         private string _name = string.Empty;
@@ -161,6 +166,7 @@ namespace ElmeZa.UI.EffectControls.Equalizer
         /// </summary>
         protected void ApplyBands(IList<int> gains, IList<int> frequencies = null, IList<int> qs = null, IList<int> filters = null)
         {
+            _isApplying = true;
             for (int i = 0; i < BandCount; i++)
             {
                 if (frequencies != null)
@@ -171,6 +177,8 @@ namespace ElmeZa.UI.EffectControls.Equalizer
                 }
                 if (i < gains.Count) Bands[i].Gain = gains[i];
             }
+            _isApplying = false;
+            OnBandsChanged();
         }
 
         protected virtual void OnBandsRefreshed()
@@ -188,6 +196,11 @@ namespace ElmeZa.UI.EffectControls.Equalizer
                 case nameof(EQBand.Q): _sdkService.SetProperty(_audioUid, names[2], band.Q); break;
                 case nameof(EQBand.Filter): _sdkService.SetProperty(_audioUid, names[3], band.Filter); break;
             }
+            if (!_isApplying) OnBandsChanged();
+        }
+
+        private void OnBandsChanged()
+        {
             _presetIndex = FindPreset();
             OnPropertyChanged(nameof(PresetIndex));
             OnBandsRefreshed();
