@@ -138,16 +138,18 @@ namespace ElmeZa.UI.Driver
 
         private bool IsOnDevice(ProfileConfig profile)
         {
+            bool held = false;
             foreach (JackDeviceInfo jack in jackDeviceList)
             {
                 ProfileTemplate template = FindTemplate(profile, jack);
                 if (template == null) continue;
+                held = true;
                 foreach (KeyValuePair<string, JToken> setting in JackSettings(template, jack))
                 {
                     if (TryReadSetting(jack, setting.Key, out int value) && value != (int)setting.Value) return false;
                 }
             }
-            return true;
+            return held;
         }
 
         private bool TryReadSetting(JackDeviceInfo jack, string key, out int value)
@@ -239,13 +241,13 @@ namespace ElmeZa.UI.Driver
         }
 
         /// <summary>
-        /// A file that holds no profile, or one named as a built-in profile, is refused; a user
-        /// profile of the same name is replaced.
+        /// A file that holds no profile or no template list, or one named as a built-in profile, is
+        /// refused; a user profile of the same name is replaced.
         /// </summary>
         public void ImportProfile(string importPath)
         {
             ProfileConfig profile = configManager.ImportProfile(importPath);
-            if (string.IsNullOrWhiteSpace(profile.profileName) || IsBuiltInProfile(profile.profileName)) return;
+            if (string.IsNullOrWhiteSpace(profile.profileName) || profile.templates == null || IsBuiltInProfile(profile.profileName)) return;
             userProfiles.RemoveAll(x => x.profileName == profile.profileName);
             userProfiles.Add(profile);
             SaveUserProfiles();

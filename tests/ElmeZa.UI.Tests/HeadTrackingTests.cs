@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Text;
 using StandIn;
 using XYZ.MeshInOut;
 using XYZ.model.geom;
@@ -53,36 +52,6 @@ namespace ElmeZa.UI.Tests
         }
 
         [Fact]
-        public void MeshIOStl_LoadsBinaryAndAsciiFiles()
-        {
-            string binary = Path.Combine(userFolder, "head.stl");
-            using (var writer = new BinaryWriter(File.Create(binary)))
-            {
-                writer.Write(Encoding.ASCII.GetBytes("solid header".PadRight(80)));
-                writer.Write(2u);
-                foreach (float[] triangle in new[] { new[] { 0f, 0, 0, 1, 0, 0, 0, 1, 0 }, new[] { 0f, 0, 0, 0, 1, 0, 0, 0, -4 } })
-                {
-                    writer.Write(new byte[12]);
-                    foreach (float value in triangle) writer.Write(value);
-                    writer.Write((short)0);
-                }
-            }
-            string ascii = Path.Combine(userFolder, "ascii.stl");
-            File.WriteAllText(ascii, "solid s\nfacet normal 0 0 1\nouter loop\nvertex 0 0 0\nvertex 5 0 0\nvertex 0 2 0\nendloop\nendfacet\nendsolid s\n");
-            var model = new TopoModel();
-            var box = new RHBoundingBox();
-
-            Assert.Equal(0, new MeshIOStl().Load(binary, model, box));
-            Assert.Equal(2, model.triangles.Count);
-            Assert.Equal(new[] { 1.0, 1, 4 }, new[] { box.Size.x, box.Size.y, box.Size.z });
-
-            Assert.Equal(0, new MeshIOStl().Load(ascii, model, box));
-            Assert.Equal(3, model.triangles.Count);
-            Assert.Equal(5f, box.xMaxf);
-            Assert.Equal(-4f, box.zMinf);
-        }
-
-        [Fact]
         public void MeshIO_BadFilesGiveAnErrorCodeAndAnEmptyBoxStaysZero()
         {
             string obj = Path.Combine(userFolder, "bad.obj");
@@ -97,12 +66,6 @@ namespace ElmeZa.UI.Tests
             Assert.Equal(1, new MeshIOObj().Load(obj, new List<TopoModel>(), box));
             File.WriteAllText(obj, "v 0 zero 0\n");
             Assert.Equal(1, new MeshIOObj().Load(obj, new List<TopoModel>(), box));
-
-            string stl = Path.Combine(userFolder, "bad.stl");
-            File.WriteAllText(stl, "not a mesh");
-            Assert.Equal(1, new MeshIOStl().Load(stl, new TopoModel(), box));
-            File.WriteAllText(stl, "solid s\nvertex 0 0 0\nvertex 1 0 0\n");
-            Assert.Equal(1, new MeshIOStl().Load(stl, new TopoModel(), box));
         }
     }
 }

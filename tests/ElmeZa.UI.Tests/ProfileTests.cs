@@ -68,6 +68,14 @@ namespace ElmeZa.UI.Tests
             Headphones["Enable_EQ_GFX"] = 1;
             Assert.False(driver.CheckProfileChanged(StandInDevice.RenderUid, "MutingState"));
             Assert.Equal("Default", driver.CurrentProfileName);
+
+            // A profile made for another device holds no template for these jacks: it never matches.
+            string other = Path.Combine(userFolder, "Other.json");
+            File.WriteAllText(other, "{ \"ProfileName\": \"Other\", \"Templates\": [ { \"VendorID\": 39321 } ] }");
+            driver.ImportProfile(other);
+            driver.DeleteProfile("EQ on");
+            Assert.False(driver.CheckProfileChanged(StandInDevice.RenderUid, "Enable_EQ_GFX"));
+            Assert.Equal("Default", driver.CurrentProfileName);
         }
 
         [Fact]
@@ -106,6 +114,8 @@ namespace ElmeZa.UI.Tests
 
             string bad = Path.Combine(userFolder, "bad.json");
             File.WriteAllText(bad, "{ \"Templates\": [] }");
+            driver.ImportProfile(bad);
+            File.WriteAllText(bad, "{ \"ProfileName\": \"NoTemplates\", \"Templates\": null }");
             driver.ImportProfile(bad);
             Assert.Equal(2, driver.ProfileCollection.Count);
         }

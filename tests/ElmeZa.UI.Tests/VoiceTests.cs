@@ -7,12 +7,13 @@ using Xunit;
 namespace ElmeZa.UI.Tests
 {
     /// <summary>
-    /// Magic Voice II on the stand-in's capture jack, with no voice server installed. The voice
-    /// server's values live in the current user's registry; each test removes the key it made.
+    /// Magic Voice II on the stand-in's capture jack, with no voice server installed. The two tests
+    /// that reach the voice server's values write them under the current user's RVC key and delete
+    /// that key alone afterwards.
     /// </summary>
     public class VoiceTests : StandInFixture
     {
-        private const string RvcKey = @"Software\ZalreRel\RVC\";
+        private const string RvcKey = @"Software\ZalreRel\RVC";
 
         private Dictionary<string, object> Mic => device.AudioEndpoints[StandInDevice.CaptureUid];
 
@@ -66,7 +67,7 @@ namespace ElmeZa.UI.Tests
             }
             finally
             {
-                Registry.CurrentUser.DeleteSubKeyTree(@"Software\ZalreRel");
+                Registry.CurrentUser.DeleteSubKeyTree(RvcKey, false);
             }
         }
 
@@ -87,7 +88,7 @@ namespace ElmeZa.UI.Tests
             }
             finally
             {
-                Registry.CurrentUser.DeleteSubKeyTree(@"Software\ZalreRel");
+                Registry.CurrentUser.DeleteSubKeyTree(RvcKey, false);
             }
         }
     }
