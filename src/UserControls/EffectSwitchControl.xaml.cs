@@ -120,7 +120,12 @@ namespace ElmeZa.UI.UserControls
         {
             var isChecked = false;
 
-            if (EffectType == EffectSwitchType.GenericEffect)
+            if (EffectType == EffectSwitchType.GenericEffect && licenseCategoryObj == CmLicenseCategory.CLC_MCJT)
+            {
+                // Vigilance is one VigilanceMode value; the switch shows its Enable.
+                isChecked = sdkService.GetProperty(AudioEndpointUID, propertyKeyName, out VigilanceMode vigilance) && vigilance.Enable;
+            }
+            else if (EffectType == EffectSwitchType.GenericEffect)
             {
                 // If the read fails the box stays unchecked; only a value of exactly 1 counts as
                 // on.
@@ -150,7 +155,16 @@ namespace ElmeZa.UI.UserControls
         {
             bool newState = CheckBox_EffectSwitch.IsChecked.Value;
 
-            if (EffectType == EffectSwitchType.GenericEffect)
+            if (EffectType == EffectSwitchType.GenericEffect && licenseCategoryObj == CmLicenseCategory.CLC_MCJT)
+            {
+                // The switch sets the VigilanceMode's Enable and keeps its Mode.
+                if (sdkService.GetProperty(AudioEndpointUID, propertyKeyName, out VigilanceMode vigilance))
+                {
+                    vigilance.Enable = newState;
+                    sdkService.SetProperty(AudioEndpointUID, propertyKeyName, vigilance);
+                }
+            }
+            else if (EffectType == EffectSwitchType.GenericEffect)
             {
                 var value = newState ? 1 : 0;
 

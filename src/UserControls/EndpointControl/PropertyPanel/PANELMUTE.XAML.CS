@@ -29,6 +29,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            UpdateUI();
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
