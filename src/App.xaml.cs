@@ -38,7 +38,9 @@ namespace ElmeZa.UI
         protected override void OnExit(
        ExitEventArgs e)
         {
-            Driver.DriverInstance.getInstance().Shutdown();
+            // A second instance never created the driver, so it has none to shut down.
+            if (_singleInstance?.IsFirstInstance == true)
+                Driver.DriverInstance.getInstance().Shutdown();
             _singleInstance?.Dispose();
             base.OnExit(e);
         }

@@ -310,12 +310,11 @@ namespace ElmeZa.UI
         /// </summary>
         private void RebuildEndpointConsoleList()
         {
-            // This Clear happens outside the lock, unlike the rest of the rebuild.
-            epConsoleList.Clear();
-
             // 獲取 consoleListLock 鎖，以確保在修改 epConsoleList 時不會出現競爭條件
             lock (consoleListLock)
             {
+                epConsoleList.Clear();
+
                 // 從 DriverInstance 獲取設備列表
                 var deviceList = DriverInstance.getInstance().GetDeviceList();
                 // 從 DriverInstance 加載所有順序

@@ -578,9 +578,9 @@ namespace ElmeZa.UI
                     hidDev = DriverInstance.getInstance().GetHIDDeviceList().Find(x => x.uid == devUid);
 
                     sb = new StringBuilder();
-                    // hidDev comes from Find and can be null. Its fields are read here without a
-                    // check.
-                    sb.Append($"[HIDCallback] uid: {devUid}, VID: 0x{hidDev.usbVendorID:X4}, PID: 0x{hidDev.usbProductID:X4}\ndata:");
+                    // hidDev comes from Find and is null for a device not in the list yet; its IDs
+                    // are then left empty.
+                    sb.Append($"[HIDCallback] uid: {devUid}, VID: 0x{hidDev?.usbVendorID:X4}, PID: 0x{hidDev?.usbProductID:X4}\ndata:");
                     for (int i = 0; i < csArrDat.Length; i++)
                     {
                         sb.Append($" {csArrDat[i]:X2}");

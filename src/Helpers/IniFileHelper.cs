@@ -32,9 +32,8 @@ namespace ElmeZa.UI.Helpers
         /// if not path specified the default Settings.ini in your EXE path will be used
         public IniFileHelper(string IniPath = "")
         {
-            // Only the empty string selects Settings.ini in the base directory; null reaches
-            // Path.GetDirectoryName instead.
-            if (IniPath == "")
+            // Null or the empty string selects Settings.ini in the base directory.
+            if (string.IsNullOrEmpty(IniPath))
             {
                 // No path specified so create Settings.ini in default Directory
                 filePath = System.AppDomain.CurrentDomain.BaseDirectory + "Settings.ini";

@@ -20,11 +20,11 @@ namespace ElmeZa.UI.Helpers
                 if (!string.IsNullOrEmpty(directoryPath) && !Directory.Exists(directoryPath))
                     Directory.CreateDirectory(directoryPath);
 
-                // The file is created and truncated before serializing, so a failure during
-                // serialization leaves an empty file, which Load reads as default.
+                // Serialized before the file is created and truncated, so a failure during
+                // serialization leaves the previous file as it was.
+                string jsonStr = JsonConvert.SerializeObject(data, Formatting.Indented);
                 using (FileStream fs = File.Create(filePath)) { fs.Close(); }
 
-                string jsonStr = JsonConvert.SerializeObject(data, Formatting.Indented);
                 File.WriteAllText(filePath, jsonStr);
             }
             catch (UnauthorizedAccessException e)

@@ -174,6 +174,8 @@ namespace Zalrerel
             return (cmErr == CmErr2.Ok);
         }
 
+        private static CmLogCallback s_logCallback;
+
         /// <summary>
         /// Enables the logging.
         /// </summary>
@@ -186,7 +188,8 @@ namespace Zalrerel
         public static bool EnableLog(CmLogType logType, string logPath, CmLogCallback logCallback, IntPtr usrDat, out CmErr2 cmErr)
         {
             // When logType is Callback, logCallback is handed to the native side and stays in use
-            // until logging is disabled or the library is deinitialized.
+            // until logging is disabled or the library is deinitialized, so it is kept here.
+            s_logCallback = logCallback;
             cmErr = CmEnableLog(logType, logPath, logCallback, usrDat);
             return (cmErr == CmErr2.Ok);
         }

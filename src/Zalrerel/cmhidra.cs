@@ -253,6 +253,8 @@ namespace Zalrerel
             CmLogCallback logCallback,
             IntPtr usrDat);
 
+        private static CmLogCallback s_logCallback;
+
         public static bool EnableLog(
             CmLogType logType,
             string logPath,
@@ -260,8 +262,9 @@ namespace Zalrerel
             IntPtr usrDat,
             out CmErr2 cmErr)
         {
-            // As with events, a logCallback passed here must stay referenced by the caller for as
-            // long as logging through the callback is enabled.
+            // The native side calls logCallback for as long as logging through the callback is
+            // enabled, so it is kept here.
+            s_logCallback = logCallback;
             cmErr = CmEnableLog(logType, logPath, logCallback, usrDat);
             return cmErr == CmErr2.Ok ? true : false;
         }

@@ -49,6 +49,14 @@ namespace ElmeZa.UI.Tests
             Assert.Equal(Color.White.ToArgb(), eye.color.ToArgb());
             Assert.Equal(new[] { 2.0, 1, 3 }, new[] { box.Size.x, box.Size.y, box.Size.z });
             Assert.Equal(3f, box.zMaxf);
+
+            // After an early triangle goes, a later one can still be removed.
+            TopoTriangleStorage storage = models[0].triangles;
+            TopoTriangle first = face[0], second = face[1];
+            storage.Add(eye);
+            Assert.True(storage.Remove(first));
+            Assert.True(storage.Remove(eye));
+            Assert.Equal(new[] { second }, storage.triangles);
         }
 
         [Fact]

@@ -30,6 +30,13 @@ namespace ElmeZa.UI.Tests
         }
 
         [Fact]
+        public void SettingsIni_WithNoPathIsTheOneBesideTheExe()
+        {
+            string settings = System.AppDomain.CurrentDomain.BaseDirectory + "Settings.ini";
+            Assert.Equal(settings, new ElmeZa.UI.Helpers.IniFileHelper(null).GetINIfilePath());
+        }
+
+        [Fact]
         public void ClassicTarget_ReachesTheDevice()
         {
             var handler = new MagicVoice2Handler(StandInDevice.CaptureUid);

@@ -251,6 +251,17 @@ namespace ElmeZa.UI.ControlWindow.Content
                     {
                         FirmwareUpdate.ShowMsg("Update Failed! Please check device status and bin file.", "Update Error", MessageBoxImage.Exclamation);
                     }
+                    // An update that did not finish gives the buttons back, so the user can close
+                    // the window or try again.
+                    if (this.Button_Done.Visibility != Visibility.Visible)
+                    {
+                        this.Button_SelectFile.IsEnabled = true;
+                        this.Button_Update.IsEnabled = true;
+                        if (this.window is SubWindow subWindow)
+                        {
+                            subWindow.Btn_Close.IsEnabled = true;
+                        }
+                    }
                 }), Array.Empty<object>());
             });
 		}

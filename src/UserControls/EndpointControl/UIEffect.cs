@@ -80,7 +80,7 @@ public static class UIEffect
 
         // For a label wider than its canvas this is negative, e.g. canvas 200 and label 450 give
         // -250, scrolling the label left by the hidden part.
-        double distance = canvasWidth - labelWidth; // Scroll and hide the remaining text; if the text is shorter, distance = 0.
+        double distance = Math.Min(0, canvasWidth - labelWidth); // Scroll and hide the remaining text; if the text is shorter, distance = 0.
 
         var animation = new DoubleAnimationUsingKeyFrames
         {

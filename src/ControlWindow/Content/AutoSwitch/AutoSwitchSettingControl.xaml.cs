@@ -249,7 +249,7 @@ namespace ElmeZa.UI.ControlWindow.Content.AutoSwitch
         private Boolean IsWidgetNameUnique()
         {
             //Widget Name Check
-            if (DriverInstance.getInstance().AutoSwitchCollection.Find(x => x.widgetName == widgetName) != null)
+            if (DriverInstance.getInstance().AutoSwitchCollection.Find(x => string.Equals(x.widgetName, widgetName, StringComparison.OrdinalIgnoreCase)) != null)
             {
                 return false;
             }
@@ -259,7 +259,7 @@ namespace ElmeZa.UI.ControlWindow.Content.AutoSwitch
         private Boolean IsAppUnique()
         {
             //App Location Check
-            if (DriverInstance.getInstance().AutoSwitchCollection.Find(x => x.appPath == appPath) != null)
+            if (DriverInstance.getInstance().AutoSwitchCollection.Find(x => string.Equals(x.appPath, appPath, StringComparison.OrdinalIgnoreCase)) != null)
             {
                 return false;
             }

@@ -37,8 +37,8 @@ namespace ElmeZa.UI.ControlWindow.Content.LED
         }
         private void LEDControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Unloaded fires when the control leaves the tree, which also disposes the debounce
-            // timer. A later reload still uses this same view model.
+            // Unloaded fires when the control leaves the tree; a change still waiting for the
+            // debounce timer is applied now. A later reload still uses this same view model.
             _viewModel?.Dispose();
         }
         private void Button_DefColor_Click(object sender, RoutedEventArgs e)

@@ -77,11 +77,12 @@ namespace ElmeZa.UI.ControlWindow.Content.LED
         /// <summary>
         /// Only hue and saturation shape the gradient, so a lightness-only change just moves the
         /// marker. The 0.0001 tolerance absorbs tiny hue or saturation differences, avoiding a full
-        /// redraw.
+        /// redraw. White and black carry no hue or saturation, so those keep their last values.
         /// </summary>
         private void SyncFromColorAndRedraw(Color c)
         {
             _colorHelper.RGBtoHSL(c.R, c.G, c.B, out double h, out double s, out double l);
+            if (l <= 0.0 || l >= 1.0) { h = _h; s = _s; }
 
             bool needRedraw =
                 Math.Abs(h - _h) > 0.0001 ||

@@ -188,10 +188,15 @@ namespace ElmeZa.UI.ControlWindow.Content.LED
             Initialize();
             SyncColorRelatedProperties(false);
         }
+        /// <summary>
+        /// Unloaded calls this and a later Loaded reuses the view model, so the timer is only
+        /// stopped, and a change still waiting for it is applied now.
+        /// </summary>
         public void Dispose()
         {
-            _applyDebounce?.Stop();
-            _applyDebounce?.Dispose();
+            if (!_applyDebounce.Enabled) return;
+            _applyDebounce.Stop();
+            ApplyToDevice();
         }
 
         private void InitializeModes(string string50)

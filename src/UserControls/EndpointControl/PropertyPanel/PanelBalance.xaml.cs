@@ -125,7 +125,7 @@ public partial class PanelBalance : UserControl
             // The ratio is truncated to a tenth, e.g. left 0.5 and right 1.0 give ratio 0.5,
             // offset 5 and BalanceValue 15, so small differences snap toward centre.
             var truncatedBalance = Math.Truncate(balanceValue * 10) / 10;
-            var balanceOffset = (int)((1.0 - truncatedBalance) * 10); //0 ~ 10
+            var balanceOffset = (int)Math.Round((1.0 - truncatedBalance) * 10); //0 ~ 10
 
             LogHelper.Debug($"balanceOffset: {balanceOffset}");
 
@@ -214,7 +214,7 @@ public partial class PanelBalance : UserControl
                 vol[0] *= opValue;
             }
 
-            for (channel = 1; channel <= _channelCount; channel += 2) {
+            for (channel = 1; channel < _channelCount; channel += 2) {
                 _sdkService.SetProperty(_audioUid, "VolumeLevelScalar", new ChannelVolume { Channel = channel, Volume = vol[0] });
             }
         }

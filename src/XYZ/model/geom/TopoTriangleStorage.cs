@@ -28,6 +28,9 @@ namespace XYZ.model.geom
             {
                 _idDict.Remove(triangle);
                 _triangles.RemoveAt(id);
+                // The triangles after it move down one place, and so do their stored indexes.
+                for (int i = id; i < _triangles.Count; i++)
+                    _idDict[_triangles[i]] = i;
                 return true;
             }
             return false;
