@@ -121,11 +121,10 @@ namespace ElmeZa.UI.EffectControls
         {
             if (sender is RadioButton rb)
             {
-                // Sends the mode straight to the driver without going through CurrentEnvMode, so
-                // the list and the stored mode do not follow until the next refresh.
+                // Goes through CurrentEnvMode, so the list and the stored mode follow the button.
                 int value = Convert.ToInt32(rb.Tag.ToString());
                 Console.WriteLine("Clicked ModeButton: {0}", value);
-                _sdkService.SetProperty(_audioUid, propertyName_EM_Mode, value);
+                CurrentEnvMode = value;
             }
         }
         private void ComboBox_EnvMode_DropDownClosed(object sender, EventArgs e)

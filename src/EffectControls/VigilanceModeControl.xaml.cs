@@ -23,6 +23,11 @@ namespace ElmeZa.UI.EffectControls
         /// </summary>
         private VigilanceMode VM;
 
+        /// <summary>
+        /// Set while RefreshAllControls shows what it read, so the Checked it raises sends nothing.
+        /// </summary>
+        private bool _isRefreshing;
+
 
         public List<string> propertyNames { get; set; } = new List<string>();
         public VigilanceModeControl(Guid audioUid)
@@ -53,8 +58,9 @@ namespace ElmeZa.UI.EffectControls
 
             Btn_Enable.IsChecked = VM.Enable;
 
-            // Setting IsChecked raises Checked, which writes the mode back to the device during
-            // refresh. Setting a button that is already checked raises nothing.
+            // Setting IsChecked raises Checked, which sends nothing during refresh, so a failed
+            // read does not overwrite the device's mode.
+            _isRefreshing = true;
             switch (VM.Mode)
             {
                 case CmVigilanceMode.CVT_Unknown:
@@ -79,6 +85,7 @@ namespace ElmeZa.UI.EffectControls
                         break;
                     }
             }
+            _isRefreshing = false;
         }
 
         public void InitPropertyNames()
@@ -94,6 +101,7 @@ namespace ElmeZa.UI.EffectControls
         }
         private void RadioButton_VigilanceMode_Checked(object sender, RoutedEventArgs e)
         {
+            if (_isRefreshing) return;
             // The button's Tag is used directly as the numeric enum value. Tags 0, 1 and 2 must
             // match the enum's values.
             CmVigilanceMode value = (CmVigilanceMode)Convert.ToInt32((sender as RadioButton).Tag);

@@ -242,8 +242,9 @@ namespace ElmeZa.UI.EffectControls
             dragMode = (DragMode)mode;
             Console.WriteLine("dragMode: {0}", dragMode.ToString());
 
-            // Any mode other than the two spin modes stops the timer.
-            if (dragMode == DragMode.Clockwise || dragMode == DragMode.CounterClockwise)
+            // Only the two spin modes start the timer, and only while the effect is enabled; any
+            // other mode stops it.
+            if ((dragMode == DragMode.Clockwise || dragMode == DragMode.CounterClockwise) && Btn_Enable.IsChecked == true)
             {
                 SetSpinTimer(true, spinInterval);
             }
@@ -531,9 +532,10 @@ namespace ElmeZa.UI.EffectControls
             if (monitor)
             {
                 // Due time 0 makes the first step run at once, then once every updateInterval ms.
+                // Each step moves the speaker buttons, so it runs on the UI thread.
                 this.spinTimer = new System.Threading.Timer((obj) =>
                 {
-                    this.OnSpin();
+                    this.Dispatcher.BeginInvoke(new Action(this.OnSpin));
                 }, this, 0, updateInterval);
             }
         }

@@ -1,5 +1,6 @@
 using NAudio.CoreAudioApi;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -64,8 +65,12 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
             Application.Current.Dispatcher.Invoke(() =>
             {
                 string[] messageSplit = message.Split(',');
-                // A message without a comma makes messageSplit[1] throw, because only the angle
-                // branch checks the length.
+                // A message without a comma is only shown as a status.
+                if (messageSplit.Length < 2)
+                {
+                    statusUpdate(message);
+                    return;
+                }
                 if (messageSplit[0] == "HeadTracking" && messageSplit[1] == "Angles")
                 {
                     if (messageSplit.Length < 5)
@@ -76,10 +81,11 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
                     {
                         try
                         {
-                            // Values are truncated toward zero, so "-12.7" becomes -12.
-                            int yaw = (int)double.Parse(messageSplit[2]);
-                            int pitch = (int)double.Parse(messageSplit[3]);
-                            int roll = (int)double.Parse(messageSplit[4]);
+                            // Values have a dot decimal whatever the culture, and are truncated
+                            // toward zero, so "-12.7" becomes -12.
+                            int yaw = (int)double.Parse(messageSplit[2], CultureInfo.InvariantCulture);
+                            int pitch = (int)double.Parse(messageSplit[3], CultureInfo.InvariantCulture);
+                            int roll = (int)double.Parse(messageSplit[4], CultureInfo.InvariantCulture);
                             SetHeadTrackingangleProperties(yaw, pitch, roll);
                         }
                         catch (Exception)

@@ -24,11 +24,11 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
             if (_isRunning)
                 return 1;
 
-            _isRunning = true;
-
             pipeServerName = $"HeadTrackingPipeServer_{vid.ToString("X4")}_{pid.ToString("X4")}";
             if(IsPipeServerAlreadyRunning(pipeServerName))
                 return -1;
+
+            _isRunning = true;
 
             Thread pipeThread = new Thread(RunPipeServer)
             {

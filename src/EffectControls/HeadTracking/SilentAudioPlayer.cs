@@ -15,7 +15,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
 
 
             // 列舉裝置
-            var enumerator = new MMDeviceEnumerator();
+            using var enumerator = new MMDeviceEnumerator();
             // The ID match ignores case; only active render endpoints are searched.
             var devices = enumerator.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.Active);
             MMDevice device = null;
@@ -55,7 +55,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
 
 
         /// <summary>
-        /// Disposes only the output; the enumerator and device stay as they are.
+        /// Disposes only the output; the enumerator is released when the start ends.
         /// </summary>
         public void Dispose()
         {

@@ -284,6 +284,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
             bool isSdkGetPropertyOk = _sdkService.GetProperty(_audioUid, "AI_MagicVoice_Enable", out value);
             if (!isSdkGetPropertyOk)
             {
+                lastErrorCode = -1;
                 lastErrorString = "Unable to get AI Magic Voice Enable property.";
                 return isEnabledFlag;
             }
@@ -353,7 +354,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
                             {
                                 // Both memory values are cut to one digit after the decimal point.
                                 // For example, "7.96" becomes "7.9".
-                                if ((videoMemory.Length >= (periodCharIndex1 + 2)) && (systemMemory.Length >= periodCharIndex2))
+                                if ((videoMemory.Length >= (periodCharIndex1 + 2)) && (systemMemory.Length >= (periodCharIndex2 + 2)))
                                 {
                                     //Only get 1 digit after the decimal point.
                                     videoMemory = videoMemory.Substring(0, periodCharIndex1 + 2);
@@ -381,8 +382,8 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
 
         public bool IsAvailable()
         {
-            // The result is not used, and this call changes only lastErrorString. The code check
-            // below therefore sees errors from construction and GetDefaultPitchValue.
+            // The result is not used; a failed read sets the error code, so the code check below
+            // sees it as well as errors from construction and GetDefaultPitchValue.
             IsEnabled();
 
             if (lastErrorCode != 0)

@@ -226,6 +226,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
                 if (magicVoice2Handler.GetLastErrorCode() != 0)
                 {
                     outputErrorString();
+                    return;
                 }
 
                 if (!bIsAIMagicVoiceAvailable)
@@ -241,9 +242,9 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
                     rbMonster.IsEnabled = true;
                     rbMan.IsEnabled = true;
                     rbWoman.IsEnabled = true;
-                    // When AI voices are unavailable, only ManAi and WomanAi are redirected to
-                    // Cartoon here.
-                    if (MagicVoice2Target.ManAi == magicVoice2Handler.GetTarget() || MagicVoice2Target.WomanAi == magicVoice2Handler.GetTarget())
+                    // When AI voices are unavailable, an AI target is redirected to Cartoon here.
+                    if (MagicVoice2Target.ManAi == magicVoice2Handler.GetTarget() || MagicVoice2Target.WomanAi == magicVoice2Handler.GetTarget() ||
+                        MagicVoice2Target.BoyAi == magicVoice2Handler.GetTarget() || MagicVoice2Target.GirlAi == magicVoice2Handler.GetTarget())
                     {
                         magicVoice2Handler.SetTarget(MagicVoice2Target.Cartoon);
                     }
@@ -336,6 +337,8 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
 
                 rbManAi.IsChecked = false;
                 rbWomanAi.IsChecked = false;
+                rbBoyAi.IsChecked = false;
+                rbGirlAi.IsChecked = false;
                 rbCartoon.IsChecked = false;
                 rbMonster.IsChecked = false;
                 rbMan.IsChecked = false;
@@ -723,11 +726,16 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
 
         private void MagicVoice2_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Recording is stopped when the control leaves the visual tree. The handler is
-            // null-checked because Unloaded can occur without a handler being set.
+            // Recording and the meter timer are stopped when the control leaves the visual tree.
+            // The handler is null-checked because Unloaded can occur without a handler being set,
+            // and the timer because a handler error leaves it unmade.
             if (magicVoice2Handler != null)
             {
                 magicVoice2Handler.StopRecording();
+            }
+            if (this.timerUpdateMicMeter != null)
+            {
+                this.timerUpdateMicMeter.Enabled = false;
             }
         }
 

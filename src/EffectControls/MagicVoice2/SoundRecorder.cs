@@ -124,74 +124,83 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
                     IsRecording = false;
                     return;
                 }
-                // Capture is requested as 16 kHz mono, so each sample is 2 bytes; the 16-bit
-                // decoding below relies on this.
-                var captureFormat = new WaveFormat(16000, 1);
-                captureDevice.WaveFormat = captureFormat;
-
-                BufferedWaveProvider provider_recording = new BufferedWaveProvider(captureDevice.WaveFormat);
-                playBack = new WaveOut();
-                playBack.Init(provider_recording);
-
+                // A failure while the devices and the file are set up is reported, and the teardown
+                // below still releases what was made and clears IsRecording.
                 WaveFileWriter writer_rvc = null;
-                string filePath_rvc = "";
-                if (outputRecordingFile)
+                try
                 {
-                    OutputFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "AIMagicVoice");
-                    System.IO.Directory.CreateDirectory(OutputFolder);
+                    // Capture is requested as 16 kHz mono, so each sample is 2 bytes; the 16-bit
+                    // decoding below relies on this.
+                    var captureFormat = new WaveFormat(16000, 1);
+                    captureDevice.WaveFormat = captureFormat;
 
-                    filePath_rvc = Path.Combine(OutputFolder, ("RVC_" + string.Format("{0:yyy-MM-dd_HH-mm-ss}_", DateTime.Now) + TargetName + "_Pitch_" + PitchValue.ToString("0.#") + ".wav"));
-                    writer_rvc = new WaveFileWriter(filePath_rvc, captureDevice.WaveFormat);
-                }
+                    BufferedWaveProvider provider_recording = new BufferedWaveProvider(captureDevice.WaveFormat);
+                    playBack = new WaveOut();
+                    playBack.Init(provider_recording);
 
-                // Monitor playback drops audio rather than growing the buffer when it falls
-                // behind.
-                provider_recording.DiscardOnBufferOverflow = true;
-                captureDevice.DataAvailable += (s, e) =>
-                {
-                    if (IsListenToMic == true)
+                    string filePath_rvc = "";
+                    if (outputRecordingFile)
                     {
-                        provider_recording.AddSamples(e.Buffer, 0, e.BytesRecorded);
+                        OutputFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "AIMagicVoice");
+                        System.IO.Directory.CreateDirectory(OutputFolder);
+
+                        filePath_rvc = Path.Combine(OutputFolder, ("RVC_" + string.Format("{0:yyy-MM-dd_HH-mm-ss}_", DateTime.Now) + TargetName + "_Pitch_" + PitchValue.ToString("0.#") + ".wav"));
+                        writer_rvc = new WaveFileWriter(filePath_rvc, captureDevice.WaveFormat);
                     }
 
-                    //Draw rms,peak
-                    float maxLevel = 0;
-                    float minLevel = 0;
-
-                    if (writer_rvc != null)
+                    // Monitor playback drops audio rather than growing the buffer when it falls
+                    // behind.
+                    provider_recording.DiscardOnBufferOverflow = true;
+                    captureDevice.DataAvailable += (s, e) =>
                     {
-                        writer_rvc.Write(e.Buffer, 0, e.BytesRecorded);
-                    }
-
-                    if (drawWaveForm == true)
-                    {
-                        ////caculate rms,peak
-                        int samplesRecorded = e.BytesRecorded * 8 / captureDevice.WaveFormat.BitsPerSample; // 8 bit= 1 byte
-                        float[] tmpSamples = new float[samplesRecorded];
-                        for (int index = 0; index < samplesRecorded; index++)
+                        if (IsListenToMic == true)
                         {
-                            // Builds a little-endian signed 16-bit sample from two bytes; dividing
-                            // by 32768 gives a value in -1..1.
-                            var sample = (short)((e.Buffer[index * 2 + 1] << 8) | e.Buffer[index * 2 + 0]);
-                            // to floating point
-                            tmpSamples[index] = sample / 32768f;
-                            if (tmpSamples[index] > maxLevel) maxLevel = tmpSamples[index];
-                            if (tmpSamples[index] < minLevel) minLevel = tmpSamples[index];
+                            provider_recording.AddSamples(e.Buffer, 0, e.BytesRecorded);
                         }
 
-                        // Although labeled rms and peak, the values sent are the maximum and
-                        // minimum sample, which is why the graph shows values on both sides of the
-                        // midline.
-                        AsrProgress.Report("[AudioData] " + maxLevel.ToString("0.0") + " " + minLevel.ToString("0.0"));
-                    }
-                };
+                        //Draw rms,peak
+                        float maxLevel = 0;
+                        float minLevel = 0;
 
-                captureDevice.StartRecording();
-                if (playBack != null)
-                    playBack.Play();
-                // Blocks this worker thread until StopRecording completes the task; nothing else
-                // ends the recording.
-                Task.WaitAny(taskStopRecording.Task);
+                        if (writer_rvc != null)
+                        {
+                            writer_rvc.Write(e.Buffer, 0, e.BytesRecorded);
+                        }
+
+                        if (drawWaveForm == true)
+                        {
+                            ////caculate rms,peak
+                            int samplesRecorded = e.BytesRecorded * 8 / captureDevice.WaveFormat.BitsPerSample; // 8 bit= 1 byte
+                            float[] tmpSamples = new float[samplesRecorded];
+                            for (int index = 0; index < samplesRecorded; index++)
+                            {
+                                // Builds a little-endian signed 16-bit sample from two bytes; dividing
+                                // by 32768 gives a value in -1..1.
+                                var sample = (short)((e.Buffer[index * 2 + 1] << 8) | e.Buffer[index * 2 + 0]);
+                                // to floating point
+                                tmpSamples[index] = sample / 32768f;
+                                if (tmpSamples[index] > maxLevel) maxLevel = tmpSamples[index];
+                                if (tmpSamples[index] < minLevel) minLevel = tmpSamples[index];
+                            }
+
+                            // Although labeled rms and peak, the values sent are the maximum and
+                            // minimum sample, which is why the graph shows values on both sides of the
+                            // midline.
+                            AsrProgress.Report("[AudioData] " + maxLevel.ToString("0.0") + " " + minLevel.ToString("0.0"));
+                        }
+                    };
+
+                    captureDevice.StartRecording();
+                    if (playBack != null)
+                        playBack.Play();
+                    // Blocks this worker thread until StopRecording completes the task; nothing else
+                    // ends the recording.
+                    Task.WaitAny(taskStopRecording.Task);
+                }
+                catch (Exception)
+                {
+                    AsrProgress.Report("[StartRecordingAsync][Task.Run][OUT]===> Error when starting the recording!!!");
+                }
 
                 if (captureDevice != null)
                 {

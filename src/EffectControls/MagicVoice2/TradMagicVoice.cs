@@ -33,8 +33,8 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
         }
 
         /// <summary>
-        /// Available only if no error code was set; IsEnabled changes only the error string, never
-        /// the code, so this is always true.
+        /// Available only if no error code was set; IsEnabled sets one when the device's enable
+        /// property cannot be read.
         /// </summary>
         public bool IsAvailable()
         {
@@ -63,6 +63,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
             var isSuccess = _sdkService.GetProperty(_audioUid, propertyName_VelvoniaMagicVoice_Enable, out int value);
             if (isSuccess == false)
             {
+                lastErrorCode = -1;
                 lastErrorString = "Unable to get Magic Voice Enable property.";
                 return false;
             }
