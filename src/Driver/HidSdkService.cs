@@ -207,9 +207,9 @@ namespace ElmeZa.UI.Driver
         public bool ToCsWrapArray(CmDataType2 cmDatType, int arrLen, IntPtr arrDat, out object csArrDat)
         {
             // SDK sets csArrDat even on failure, so capture separately
-            object tmp = null;
-            bool ok = WithSdkBool(s => s.ToCsWrapArray(cmDatType, arrLen, arrDat, out tmp), nameof(ToCsWrapArray));
-            csArrDat = ok ? tmp : null;
+            object converted = null;
+            bool ok = WithSdkBool(s => s.ToCsWrapArray(cmDatType, arrLen, arrDat, out converted), nameof(ToCsWrapArray));
+            csArrDat = ok ? converted : null;
             return ok;
         }
 

@@ -318,9 +318,9 @@ namespace ElmeZa.UI.Driver
             // Lambdas cannot assign an out parameter of the enclosing method, so the SDK's result
             // goes into a captured local first. It is handed to the caller only when the call
             // succeeds, so a failure always yields null.
-            object? tmp = null;
-            bool ok = WithSdkBool(sdk => (sdk.ToCSWrappedArray(cmDatType, arrLen, arrDat, out tmp, out var cmErr), cmErr), "ToCSWrappedArray", out var err);
-            csArrDat = ok ? tmp : null;
+            object? converted = null;
+            bool ok = WithSdkBool(sdk => (sdk.ToCSWrappedArray(cmDatType, arrLen, arrDat, out converted, out var cmErr), cmErr), "ToCSWrappedArray", out var err);
+            csArrDat = ok ? converted : null;
             return ok;
         }
 

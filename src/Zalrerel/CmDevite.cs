@@ -544,7 +544,7 @@ namespace Zalrerel
         {
             // Stays true only when copying the input data to unmanaged memory fails; in that case
             // the native call is skipped and UnknownError is reported.
-            bool rf = false;
+            bool isFailed = false;
 
             int inArrLen;
             IntPtr inArrDat_p = IntPtr.Zero;
@@ -559,14 +559,14 @@ namespace Zalrerel
                     // zero length and a null pointer, which is how the public overloads pass "no
                     // input".
                     inArrLen = dat.Length;
-                    rf = !ToIntPtr(dat, out inArrDat_p);
+                    isFailed = !ToIntPtr(dat, out inArrDat_p);
                     break;
                 default:
                     inArrLen = 0;
                     inArrDat_p = IntPtr.Zero;
                     break;
             }
-            if (!rf)
+            if (!isFailed)
             {
                 var devDatType = CmDataType2.None;
                 int devArrLen = 0;
@@ -731,34 +731,34 @@ namespace Zalrerel
                     return true;
 
                 case CmDataType2.Guid:
-                    bool ret00 = ToManagedArray<Guid>(arrLen, arrDat, out var cmArrDat00);
-                    cmArrDat = cmArrDat00;
-                    return ret00;
+                    bool retGuid = ToManagedArray<Guid>(arrLen, arrDat, out var guidArr);
+                    cmArrDat = guidArr;
+                    return retGuid;
 
                 case CmDataType2.Int32:
-                    bool ret01 = ToManagedArray(arrLen, arrDat, out int[] cmArrDat01);
-                    cmArrDat = cmArrDat01;
-                    return ret01;
+                    bool retInt = ToManagedArray(arrLen, arrDat, out int[] intArr);
+                    cmArrDat = intArr;
+                    return retInt;
 
                 case CmDataType2.Float:
-                    bool ret02 = ToManagedArray<float>(arrLen, arrDat, out var cmArrDat02);
-                    cmArrDat = cmArrDat02;
-                    return ret02;
+                    bool retFloat = ToManagedArray<float>(arrLen, arrDat, out var floatArr);
+                    cmArrDat = floatArr;
+                    return retFloat;
 
                 case CmDataType2.Byte:
-                    bool ret03 = ToManagedArray<byte>(arrLen, arrDat, out var cmArrDat03);
-                    cmArrDat = cmArrDat03;
-                    return ret03;
+                    bool retByte = ToManagedArray<byte>(arrLen, arrDat, out var byteArr);
+                    cmArrDat = byteArr;
+                    return retByte;
 
                 case CmDataType2.CmWString:
-                    bool ret04 = ToManagedArray<CmWString>(arrLen, arrDat, out var cmArrDat04);
-                    cmArrDat = cmArrDat04;
-                    return ret04;
+                    bool retCmWStr = ToManagedArray<CmWString>(arrLen, arrDat, out var cmWStrArr);
+                    cmArrDat = cmWStrArr;
+                    return retCmWStr;
 
                 case CmDataType2.CmRgb8:
-                    bool ret05 = ToManagedArray<CmRgb8>(arrLen, arrDat, out var cmArrDat05);
-                    cmArrDat = cmArrDat05;
-                    return ret05;
+                    bool retRgb = ToManagedArray<CmRgb8>(arrLen, arrDat, out var rgbArr);
+                    cmArrDat = rgbArr;
+                    return retRgb;
 
                 default:
                     cmArrDat = null;

@@ -962,10 +962,10 @@ namespace Zalrerel
 
             if (!isFailed)
             {
-                CmDataType2 datType2 = CmDataType2.None;
+                CmDataType2 outDatType = CmDataType2.None;
                 Int32 arrLen = 0;
                 IntPtr arrDat;
-                cmErr = CmGetProperty(endptUid, prop, datType, len, datIntPtr, ref datType2, ref arrLen, out arrDat);
+                cmErr = CmGetProperty(endptUid, prop, datType, len, datIntPtr, ref outDatType, ref arrLen, out arrDat);
                 // The input buffer is only needed for the duration of the native call, so it is
                 // freed before the output is converted.
                 if (datIntPtr != IntPtr.Zero)
@@ -977,7 +977,7 @@ namespace Zalrerel
                 // returns true, with csArr left null.
                 if (cmErr == CmErr2.Ok)
                 {
-                    if (ToCsWrapArray(datType2, arrLen, arrDat, out object outCsArr) && (outCsArr != null))
+                    if (ToCsWrapArray(outDatType, arrLen, arrDat, out object outCsArr) && (outCsArr != null))
                     {
                         csArr = outCsArr;
                     }
@@ -985,7 +985,7 @@ namespace Zalrerel
                     // The output block is allocated by the library, so it goes back through
                     // CmFreeData rather than Marshal.FreeHGlobal. It is freed only when cmErr is
                     // Ok, and only after conversion has copied the data out.
-                    CmFreeData(datType2, arrLen, arrDat);
+                    CmFreeData(outDatType, arrLen, arrDat);
                     ret = true;
                 }
             }
@@ -1025,12 +1025,12 @@ namespace Zalrerel
             // func must therefore not keep the pointer beyond the call.
             ToIntPtr(inDat, out inCmDatIntPtr);
 
-            (CmErr2 cudErr, CmDataType2 outDatType, Int32 outArrLen, IntPtr outArrDat) =
+            (CmErr2 err, CmDataType2 outDatType, Int32 outArrLen, IntPtr outArrDat) =
                 func(CmDataType2.Byte, inDat.Length, inCmDatIntPtr);
 
             Marshal.FreeHGlobal(inCmDatIntPtr);
 
-            cmErr = cudErr;
+            cmErr = err;
             bool ret = (cmErr == CmErr2.Ok);
             if (ret)
             {

@@ -99,16 +99,16 @@ namespace Zalrerel
         static IntPtr ToIntPtr<T>(T[] arrDat)
         {
             // Need to convert the array to unmanaged code
-            int lenArrDat = Marshal.SizeOf(typeof(T));
+            int elemSize = Marshal.SizeOf(typeof(T));
             // Buffer size is count times marshalled size; ten four-int bands take 10 × 16 = 160
             // bytes, and 500 two-float points take 500 × 8 = 4000 bytes.
-            IntPtr unmanagedArrDat = Marshal.AllocHGlobal(arrDat.Length * lenArrDat);
+            IntPtr unmanagedArrDat = Marshal.AllocHGlobal(arrDat.Length * elemSize);
             // Offsets are added as a 64-bit address so the arithmetic holds in both 32-bit and
             // 64-bit processes.
             long ptArrDat = unmanagedArrDat.ToInt64();
             for (int i = 0; i < arrDat.Length; i++)
             {
-                Marshal.StructureToPtr(arrDat[i], new IntPtr(ptArrDat + (i * lenArrDat)), true);
+                Marshal.StructureToPtr(arrDat[i], new IntPtr(ptArrDat + (i * elemSize)), true);
             }
             return unmanagedArrDat;
         }
@@ -117,14 +117,14 @@ namespace Zalrerel
         {
             // Declare the array we need to return
             T[] managedArrDat = new T[arrLen];
-            int lenArrDat = Marshal.SizeOf(typeof(T));
+            int elemSize = Marshal.SizeOf(typeof(T));
 
             long curArrDatPtr = arrDat.ToInt64();
             for (int i = 0; i < arrLen; ++i)
             {
                 // Element i starts i × size bytes past the base, for example byte 80 for curve
                 // point 10.
-                T currArrStruct = Marshal.PtrToStructure<T>(new IntPtr(curArrDatPtr + i * (Int32)lenArrDat));
+                T currArrStruct = Marshal.PtrToStructure<T>(new IntPtr(curArrDatPtr + i * (Int32)elemSize));
                 managedArrDat[i] = currArrStruct;
             }
             return managedArrDat;

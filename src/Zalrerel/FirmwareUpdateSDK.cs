@@ -320,7 +320,7 @@ namespace Zalrerel
         }
         public static bool SetEventSettings(EventSettings evtSettings, out CmErr cmErr)
         {
-            CmDataEventSettings vCmDataLogSettings = new CmDataEventSettings
+            CmDataEventSettings vCmDataEventSettings = new CmDataEventSettings
             {
                 callback = evtSettings.Callback,
                 userData = evtSettings.UserData,
@@ -328,7 +328,7 @@ namespace Zalrerel
             IntPtr vCmDataEventSettingsPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CmDataEventSettings)));
             // As with log settings, the callback delegate passed here must stay referenced by the
             // caller while events can fire.
-            Marshal.StructureToPtr(vCmDataLogSettings, vCmDataEventSettingsPtr, true);
+            Marshal.StructureToPtr(vCmDataEventSettings, vCmDataEventSettingsPtr, true);
 
             cmErr = CmSetEventSettings(CmDataType.CDT_ArrayedCmDataEventSettings, 1, vCmDataEventSettingsPtr);
 
@@ -779,36 +779,36 @@ namespace Zalrerel
                     return true;
                 case CmDataType.CDT_ArrayedGUID:
                     Guid[] guidArr;
-                    bool result1 = ToManagedArray(arrLen, arrDat, out guidArr);
+                    bool guidResult = ToManagedArray(arrLen, arrDat, out guidArr);
                     cmArrDat = guidArr;
-                    return result1;
+                    return guidResult;
                 case CmDataType.CDT_ArrayedInt32:
                     int[] int32Arr;
-                    bool result2 = ToManagedArray(arrLen, arrDat, out int32Arr);
+                    bool int32Result = ToManagedArray(arrLen, arrDat, out int32Arr);
                     cmArrDat = int32Arr;
-                    return result2;
+                    return int32Result;
                 case CmDataType.CDT_ArrayedFloat:
                     float[] floatArr;
-                    bool result3 = ToManagedArray(arrLen, arrDat, out floatArr);
+                    bool floatResult = ToManagedArray(arrLen, arrDat, out floatArr);
                     cmArrDat = floatArr;
-                    return result3;
+                    return floatResult;
                 // Yields pointer wrappers only. The strings must be read before CmFreeData
                 // releases them.
                 case CmDataType.CDT_ArrayedCmDataWString:
                     CmDataWString[] cmDataWStringArr;
-                    bool result4 = ToManagedArray(arrLen, arrDat, out cmDataWStringArr);
+                    bool cmDataWStringResult = ToManagedArray(arrLen, arrDat, out cmDataWStringArr);
                     cmArrDat = cmDataWStringArr;
-                    return result4;
+                    return cmDataWStringResult;
                 case CmDataType.CDT_ArrayedCmDataLogSettings:
                     CmDataLogSettings[] cmDataLogSettingsArr;
-                    bool result5 = ToManagedArray(arrLen, arrDat, out cmDataLogSettingsArr);
+                    bool cmDataLogSettingsResult = ToManagedArray(arrLen, arrDat, out cmDataLogSettingsArr);
                     cmArrDat = cmDataLogSettingsArr;
-                    return result5;
+                    return cmDataLogSettingsResult;
                 case CmDataType.CDT_ArrayedCmDataEventSettings:
                     CmDataEventSettings[] cmDataEventSettingsArr;
-                    bool result6 = ToManagedArray(arrLen, arrDat, out cmDataEventSettingsArr);
+                    bool cmDataEventSettingsResult = ToManagedArray(arrLen, arrDat, out cmDataEventSettingsArr);
                     cmArrDat = cmDataEventSettingsArr;
-                    return result6;
+                    return cmDataEventSettingsResult;
                 default:
                     cmArrDat = null;
                     return false;

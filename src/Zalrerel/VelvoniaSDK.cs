@@ -718,14 +718,14 @@ namespace Zalrerel
                 str = Marshal.StringToHGlobalUni(x)
             });
 
-            bool bRet = GetProperty(audEndpt, prop, CmDataType.CDT_ArrayedCmDataWString, dataInDats, out dynamic outDatsPtr, out cmErr);
+            bool bRet = GetProperty(audEndpt, prop, CmDataType.CDT_ArrayedCmDataWString, dataInDats, out dynamic outCSArr, out cmErr);
 
             foreach (CmDataWString dataInDat in dataInDats)
             {
                 Marshal.FreeHGlobal(dataInDat.str);
             }
 
-            Int32[] drOutDats = (outDatsPtr != null ? outDatsPtr : Array.Empty<Int32>());
+            Int32[] drOutDats = (outCSArr != null ? outCSArr : Array.Empty<Int32>());
 
             outDats = drOutDats;
 
@@ -976,11 +976,11 @@ namespace Zalrerel
         private static bool ToManagedArray<T>(Int32 arrLen, IntPtr arrDat, out T[] outArr)
         {
             outArr = new T[arrLen];
-            int tInt32 = Marshal.SizeOf<T>();
-            long outArrVal = arrDat.ToInt64();
+            int sDat = Marshal.SizeOf<T>();
+            long arrPtrVal = arrDat.ToInt64();
             for (int k = 0; k < arrLen; k++)
             {
-                outArr[k] = Marshal.PtrToStructure<T>(new IntPtr(outArrVal + k * tInt32));
+                outArr[k] = Marshal.PtrToStructure<T>(new IntPtr(arrPtrVal + k * sDat));
             }
 
             return true;
