@@ -124,8 +124,7 @@ namespace Zalrerel
             {
                 // Element i starts i × size bytes past the base, for example byte 80 for curve
                 // point 10.
-                T currArrStruct = Marshal.PtrToStructure<T>(new IntPtr(curArrDatPtr + i * (Int32)elemSize));
-                managedArrDat[i] = currArrStruct;
+                managedArrDat[i] = Marshal.PtrToStructure<T>(new IntPtr(curArrDatPtr + i * elemSize));
             }
             return managedArrDat;
         }

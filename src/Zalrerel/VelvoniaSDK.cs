@@ -591,9 +591,7 @@ namespace Zalrerel
             bool bRet = GetProperty(audEndpt, prop, CmDataType.CDT_None, null, out dynamic outCSArr, out cmErr);
 
             // For example, an empty reply yields string.Empty, not null.
-            dynamic outVal = (outCSArr != null && outCSArr.Length != 0 ? outCSArr[0] : string.Empty);
-
-            outDat = outVal;
+            outDat = (outCSArr != null && outCSArr.Length != 0 ? outCSArr[0] : string.Empty);
 
             return bRet;
         }
@@ -602,9 +600,7 @@ namespace Zalrerel
         {
             bool bRet = GetProperty(audEndpt, prop, CmDataType.CDT_None, null, out dynamic outCSArr, out cmErr);
 
-            Int32 outVal = (outCSArr != null && outCSArr.Length != 0 ? outCSArr[0] : 0);
-
-            outDat = outVal;
+            outDat = (outCSArr != null && outCSArr.Length != 0 ? outCSArr[0] : 0);
 
             return bRet;
         }
@@ -613,9 +609,7 @@ namespace Zalrerel
         {
             var bRet = GetProperty(audEndpt, prop, CmDataType.CDT_None, null, out dynamic outCSArr, out cmErr);
 
-            AudioFormat outVal = (outCSArr != null && outCSArr.Length != 0 ? outCSArr[0] : default(AudioFormat));
-
-            outDat = outVal;
+            outDat = (outCSArr != null && outCSArr.Length != 0 ? outCSArr[0] : default(AudioFormat));
 
             return bRet;
         }
@@ -624,9 +618,7 @@ namespace Zalrerel
         {
             var bRet = GetProperty(audEndpt, prop, CmDataType.CDT_None, null, out dynamic outCSArr, out cmErr);
 
-            RangeFloat outVal = (outCSArr != null && outCSArr.Length != 0 ? outCSArr[0] : default(RangeFloat));
-
-            outDat = outVal;
+            outDat = (outCSArr != null && outCSArr.Length != 0 ? outCSArr[0] : default(RangeFloat));
 
             return bRet;
         }
@@ -635,9 +627,7 @@ namespace Zalrerel
         {
             bool bRet = GetProperty(audEndpt, prop, CmDataType.CDT_None, null, out dynamic outCSArr, out cmErr);
 
-            Guid outVal = (outCSArr != null && outCSArr.Length != 0 ? outCSArr[0] : Guid.Empty);
-
-            outDat = outVal;
+            outDat = (outCSArr != null && outCSArr.Length != 0 ? outCSArr[0] : Guid.Empty);
 
             return bRet;
         }
@@ -646,9 +636,7 @@ namespace Zalrerel
         {
             var bRet = GetProperty(audEndpt, prop, CmDataType.CDT_None, null, out dynamic outCSArr, out cmErr);
 
-            VigilanceMode outVal = (outCSArr != null && outCSArr.Length != 0 ? outCSArr[0] : default(VigilanceMode));
-
-            outDat = outVal;
+            outDat = (outCSArr != null && outCSArr.Length != 0 ? outCSArr[0] : default(VigilanceMode));
 
             return bRet;
         }
@@ -725,9 +713,7 @@ namespace Zalrerel
                 Marshal.FreeHGlobal(dataInDat.str);
             }
 
-            Int32[] drOutDats = (outCSArr != null ? outCSArr : Array.Empty<Int32>());
-
-            outDats = drOutDats;
+            outDats = (outCSArr != null ? outCSArr : Array.Empty<Int32>());
 
             return bRet;
         }
@@ -787,9 +773,7 @@ namespace Zalrerel
 
             bool bRet = GetProperty(audEndpt, prop, CmDataType.CDT_ArrayedCmDataAudioFormat, dataInDats, out dynamic outCSArr, out cmErr);
 
-            Int32[] drOutDats = (outCSArr != null ? outCSArr : Array.Empty<Int32>());
-
-            outDats = drOutDats;
+            outDats = (outCSArr != null ? outCSArr : Array.Empty<Int32>());
 
             return bRet;
         }

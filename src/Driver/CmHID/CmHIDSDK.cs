@@ -54,28 +54,22 @@ namespace ElmeZa.UI.Driver.CmHID
         /// </summary>
         public bool GetEndpoint(out Guid[] endptUid)
         {
-            Guid[] outendptUid;
             CmErr2 errLast;
-            CmHidra.GetEndpoint(out outendptUid, out errLast);
-            endptUid = outendptUid;
+            CmHidra.GetEndpoint(out endptUid, out errLast);
             return errLast == CmErr2.Ok;
         }
 
         public bool GetProperty(Guid endptUid, string prop, out int[] dat)
         {
-            int[] outdat;
             CmErr2 errLast;
-            CmHidra.GetProperty(endptUid, prop, out outdat, out errLast);
-            dat = outdat;
+            CmHidra.GetProperty(endptUid, prop, out dat, out errLast);
             return errLast == CmErr2.Ok;
         }
 
         public bool GetProperty(Guid endptUid, string prop, out string[] dat)
         {
-            string[] outdat;
             CmErr2 errLast;
-            CmHidra.GetProperty(endptUid, prop, out outdat, out errLast);
-            dat = outdat;
+            CmHidra.GetProperty(endptUid, prop, out dat, out errLast);
             return errLast == CmErr2.Ok;
         }
         /// <summary>
@@ -84,19 +78,15 @@ namespace ElmeZa.UI.Driver.CmHID
         /// </summary>
         public bool GetProperty(Guid endptUid, string prop, out string[] outDat, params int[] inDat)
         {
-            string[] outdat;
             CmErr2 errLast;
-            CmHidra.GetProperty(endptUid, prop, out outdat, out errLast, inDat);
-            outDat = outdat;
+            CmHidra.GetProperty(endptUid, prop, out outDat, out errLast, inDat);
             return errLast == CmErr2.Ok;
         }
 
         public bool GetInputReport(Guid endptUid, byte[] inDat, out byte[] outDat)
         {
-            byte[] outdat;
             CmErr2 errLast;
-            CmHidra.GetInputReport(endptUid, inDat, out outdat, out errLast);
-            outDat = outdat;
+            CmHidra.GetInputReport(endptUid, inDat, out outDat, out errLast);
             return errLast == CmErr2.Ok;
         }
 
@@ -109,10 +99,8 @@ namespace ElmeZa.UI.Driver.CmHID
 
         public bool GetFeatureReport(Guid endptUid, byte[] inDat, out byte[] outDat)
         {
-            byte[] outdat;
             CmErr2 errLast;
-            CmHidra.GetFeatureReport(endptUid, inDat, out outdat, out errLast);
-            outDat = outdat;
+            CmHidra.GetFeatureReport(endptUid, inDat, out outDat, out errLast);
             return errLast == CmErr2.Ok;
         }
 

@@ -27,16 +27,10 @@ namespace ElmeZa.UI.Driver.CmLED
             Zalrerel.CmDevite.Deinitialize(out cmErr);
             return cmErr == Zalrerel.CmDevite.CmErr2.Ok ? true : false;
         }
-        /// <summary>
-        /// The library result goes into a local first and is then copied to the out parameter, so
-        /// the out value is always assigned.
-        /// </summary>
         public bool GetDevice(out Guid[] devUid)
         {
-            Guid[] _devUid;
             Zalrerel.CmDevite.CmErr2 cmErr;
-            Zalrerel.CmDevite.GetDevice(out _devUid, out cmErr);
-            devUid = _devUid;
+            Zalrerel.CmDevite.GetDevice(out devUid, out cmErr);
             return cmErr == Zalrerel.CmDevite.CmErr2.Ok ? true : false;
         }
         public bool DisableLed(Guid devUid)
@@ -51,18 +45,14 @@ namespace ElmeZa.UI.Driver.CmLED
         /// </summary>
         public bool GetProperty(Guid devUid, string prop, out int[] dat)
         {
-            int[] _dat;
             Zalrerel.CmDevite.CmErr2 cmErr;
-            Zalrerel.CmDevite.GetProperty(devUid, prop, out _dat, out cmErr);
-            dat = _dat;
+            Zalrerel.CmDevite.GetProperty(devUid, prop, out dat, out cmErr);
             return cmErr == Zalrerel.CmDevite.CmErr2.Ok ? true : false;
         }
         public bool GetProperty(Guid devUid, string prop, out string[] dat)
         {
-            string[] _dat;
             Zalrerel.CmDevite.CmErr2 cmErr;
-            Zalrerel.CmDevite.GetProperty(devUid, prop, out _dat, out cmErr);
-            dat = _dat;
+            Zalrerel.CmDevite.GetProperty(devUid, prop, out dat, out cmErr);
             return cmErr == Zalrerel.CmDevite.CmErr2.Ok ? true : false;
         }
         /// <summary>
@@ -71,10 +61,8 @@ namespace ElmeZa.UI.Driver.CmLED
         /// </summary>
         public bool GetProperty(Guid devUid, string prop, out string[] outDat, params int[] inDat)
         {
-            string[] _outDat;
             Zalrerel.CmDevite.CmErr2 cmErr;
-            Zalrerel.CmDevite.GetProperty(devUid, prop, out _outDat, out cmErr, inDat);
-            outDat = _outDat;
+            Zalrerel.CmDevite.GetProperty(devUid, prop, out outDat, out cmErr, inDat);
             return cmErr == Zalrerel.CmDevite.CmErr2.Ok ? true : false;
         }
         public bool EnableLedSolidColorMode(Guid devUid, Color color)
@@ -111,10 +99,8 @@ namespace ElmeZa.UI.Driver.CmLED
         /// </summary>
         public bool GetLedColorLerp(Color color1, Color color2, out Color[] colors)
         {
-            Color[] _colors;
             Zalrerel.CmDevite.CmErr2 cmErr;
-            Zalrerel.CmDevite.GetLedColorLerp(color1, color2, out _colors, out cmErr);
-            colors = _colors;
+            Zalrerel.CmDevite.GetLedColorLerp(color1, color2, out colors, out cmErr);
             return cmErr == Zalrerel.CmDevite.CmErr2.Ok ? true : false;
         }
     }

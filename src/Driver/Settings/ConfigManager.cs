@@ -723,8 +723,7 @@ namespace ElmeZa.UI.Driver.Settings
             {
                 if (colorString != null)
                 {
-                    Color color = (Color)ColorConverter.ConvertFromString(colorString);
-                    result.Add(color);
+                    result.Add((Color)ColorConverter.ConvertFromString(colorString));
                 }
             }
 
@@ -772,8 +771,7 @@ namespace ElmeZa.UI.Driver.Settings
         {
             if (RawRgbColorCode != null)
             {
-                Color color = (Color)ColorConverter.ConvertFromString(RawRgbColorCode);
-                return color;
+                return (Color)ColorConverter.ConvertFromString(RawRgbColorCode);
             }
 
             return default;
