@@ -59,7 +59,7 @@ namespace ElmeZa.UI.Driver
             .ToDictionary(g => g.Key, g => g.First().Key); // Take first mapping when duplicates exist
 
         /// <summary>
-        /// Get HID Effect code by namespace name.
+        /// Get HID Effect code by property name.
         /// </summary>
         /// <param name="propertyName">Feature name string of <see cref="Constant"/></param>
         /// <returns>HID effect code</returns>
@@ -75,7 +75,7 @@ namespace ElmeZa.UI.Driver
         /// Get the primary property name by its Effect.
         /// </summary>
         /// <param name="effectCode">HID effect code</param>
-        /// <returns>Primary namespace of the effect (string)</returns>
+        /// <returns>Primary property name of the effect (string)</returns>
         public static string GetPropertyNameByHIDEffectCode(byte effectCode)
         {
             // Returns an empty string for any code that has no mapped name, including 0 and the

@@ -49,7 +49,7 @@ namespace ElmeZa.UI.Driver
         /// </summary>
         /// <param name="logType">Log type (see <see cref="CmLogType"/>).</param>
         /// <param name="logPath">Absolute path to the log file.</param>
-        /// <param name="logCallback">Log type (see <see cref="CmLogCallback"/>).</param>
+        /// <param name="logCallback">Log callback (see <see cref="CmLogCallback"/>).</param>
         /// <param name="usrDat">User data passed to the callback.</param>
         public bool EnableLog(CmLogType logType, string logPath, CmLogCallback logCallback, IntPtr usrDat)
         {

@@ -264,7 +264,8 @@ namespace ElmeZa.UI.Driver
             }
             return true;
         }
-                // ---- SET property overload set ----
+
+        // ---- SET property overload set ----
 
         public bool SetProperty(Guid audEndpt, string prop, string value)
         {
