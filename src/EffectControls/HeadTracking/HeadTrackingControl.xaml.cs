@@ -119,13 +119,13 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
             // Angles are stored offset by 180, so yaw -90 is sent as 90 and OnRedrawTimeOut
             // subtracts the offset again.
             int value = 0;
-            value = (int)yaw + 180;
+            value = yaw + 180;
             _sdkService.SetProperty(this._audioUid, propertyName_HeadTracking_Yaw, value);
 
-            value = (int)pitch + 180;
+            value = pitch + 180;
             _sdkService.SetProperty(this._audioUid, propertyName_HeadTracking_Pitch, value);
 
-            value = (int)roll + 180;
+            value = roll + 180;
             _sdkService.SetProperty(this._audioUid, propertyName_HeadTracking_Roll, value);
         }
         private void HeadTracking_Loaded(object sender, RoutedEventArgs e)
@@ -287,7 +287,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
                 // A failed read skips this frame and leaves the previous orientation on screen.
                 if (_sdkService.GetProperty(this._audioUid, propertyName_HeadTracking_Yaw, out value))
                 {
-                    yaw = (int)value - 180;
+                    yaw = value - 180;
                 }
                 else
                 {
@@ -296,7 +296,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
 
                 if (_sdkService.GetProperty(this._audioUid, propertyName_HeadTracking_Roll, out value))
                 {
-                    roll = (int)value - 180;
+                    roll = value - 180;
                 }
                 else
                 {
@@ -305,7 +305,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
 
                 if (_sdkService.GetProperty(this._audioUid, propertyName_HeadTracking_Pitch, out value))
                 {
-                    pitch = (int)value - 180;
+                    pitch = value - 180;
                 }
                 else
                 {
@@ -320,7 +320,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
             }
 
             // Update the orientation display
-            ThreeDViewer.getInstance().UpdateOrientation((int)yaw, (int)pitch, (int)roll);
+            ThreeDViewer.getInstance().UpdateOrientation(yaw, pitch, roll);
         }
 
         private void Btn_Enable_Click(object sender, RoutedEventArgs e)

@@ -311,7 +311,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
             // 2.57 becomes 25 and -0.35 becomes -3.
             int properPitch = (int)(pitchValue * 10);
             _sdkService.SetProperty(_audioUid, "AI_MagicVoice_Pitch", properPitch);
-            return ToolsHelper.SetRegistryDataInt(RVC_REG_SUB_KEY, "Pitch", (int)properPitch);
+            return ToolsHelper.SetRegistryDataInt(RVC_REG_SUB_KEY, "Pitch", properPitch);
         }
 
         /// <summary>

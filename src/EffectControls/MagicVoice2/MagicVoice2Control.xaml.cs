@@ -311,7 +311,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
                 // The meter timer starts before recording is awaited, because StartRecording does
                 // not return until recording ends.
                 this.timerUpdateMicMeter.Enabled = true;
-                SoundRecorder.IsListenToMic = (bool)(chkListen.IsChecked == true);
+                SoundRecorder.IsListenToMic = chkListen.IsChecked == true;
                 await magicVoice2Handler.StartRecording(new Progress<string>(statusUpdate));
             }
             else
