@@ -40,7 +40,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
             InitializeComponent();
 
             htGuide = guide;
-            stepPhase = 1;
+            stepPhase = stepPhaseMin;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -234,7 +234,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
             propertyNames.Add(propertyName_HeadTracking_Reverb);
         }
 
-        private void resetTimerCheck(bool monitor, int updateInterval = 1000)
+        private void resetTimerCheck(bool monitor, int updateInterval = intervalCheckConnect)
         {
             // Stops the timer without disposing it; a callback already running may still finish.
             checkTimer?.Change(-1, -1); // Stop the timer
@@ -246,7 +246,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
             }
         }
 
-        private void resetTimerRedraw(bool monitor, int updateInterval = 40)
+        private void resetTimerRedraw(bool monitor, int updateInterval = intervalRedraw)
         {
             redrawTimer?.Change(-1, -1); // Stop the timer
             redrawTimer = null; // Release the reference to allow garbage collection
