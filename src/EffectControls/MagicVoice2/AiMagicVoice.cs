@@ -19,7 +19,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
     {
         readonly Guid _audioUid;
         readonly VelvoniaSdkService _sdkService;
-        Root myDeserializedClass;
+        Root targetVoiceList;
         private const string RVC_REG_SUB_KEY = @"Software\ZalreRel\RVC\";
         private int lastErrorCode = 0;
 
@@ -56,17 +56,17 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
 
             string targetVoicesJsonContent = File.ReadAllText(targetVoicesJsonFile);
 
-            myDeserializedClass = JsonConvert.DeserializeObject<Root>(targetVoicesJsonContent);
+            targetVoiceList = JsonConvert.DeserializeObject<Root>(targetVoicesJsonContent);
 
             // Friendly names are collected before the count check, so they are filled even when
             // construction stops with -995.
-            foreach (TargetVoice targetVoice in myDeserializedClass.TargetVoices)
+            foreach (TargetVoice targetVoice in targetVoiceList.TargetVoices)
             {
                 targetVoiceFriendlyNames.Add(targetVoice.friendlyName);
             }
 
             // At least four targets are required. Later targets are still validated and listed.
-            if (myDeserializedClass.TargetVoices.Count < 4)
+            if (targetVoiceList.TargetVoices.Count < 4)
             {
                 lastErrorCode = -995;
                 lastErrorString = "TargetVoices.json does Not have 4 targets.";
@@ -74,7 +74,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
                 return;
             }
 
-            foreach (TargetVoice targetVoice in myDeserializedClass.TargetVoices)
+            foreach (TargetVoice targetVoice in targetVoiceList.TargetVoices)
             {
                 // Every listed voice file must exist. The first missing one stops construction
                 // with -992, and the server is not started.
@@ -123,7 +123,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
 
         public string GetTargetVoiceTargetName(int index)
         {
-            return myDeserializedClass.TargetVoices[index].targetName;
+            return targetVoiceList.TargetVoices[index].targetName;
         }
 
         public int SetTarget(MagicVoice2Target target)
@@ -177,7 +177,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
                     }
 
                     // Throws if the chosen target's targetName has no entry in PitchEstAll.
-                    int targetPitchResult = PitchEstAllDict[myDeserializedClass.TargetVoices[targetVoiceIndex].targetName];
+                    int targetPitchResult = PitchEstAllDict[targetVoiceList.TargetVoices[targetVoiceIndex].targetName];
 
                     lastErrorCode = 0;
                     lastErrorString = "Return default pitch according pitch estimation.";
@@ -197,7 +197,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
 
                 // speakerGender is 1 or 0 and gender is "Male" or "Female". Any other combination
                 // falls through and returns 0.
-                string targetGender = myDeserializedClass.TargetVoices[targetVoiceIndex].gender;
+                string targetGender = targetVoiceList.TargetVoices[targetVoiceIndex].gender;
 
                 if ((speakerGender == 1) && (targetGender == "Male"))
                 {
@@ -254,19 +254,19 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
                 // On disable, noise reduction is switched off unless the recording effect is
                 // enabled with AINR as its last mode. In that case it stays on so that effect
                 // keeps working.
-                bool needToTurnOffNR = true;
+                bool keepNROn = true;
                 RecordingEffectHandler recordingEffectHandler = new RecordingEffectHandler(_audioUid);
 
                 if (!(recordingEffectHandler.IsEnabled()))
                 {
-                    needToTurnOffNR = false;
+                    keepNROn = false;
                 }
                 else if (recordingEffectHandler.GetLastMode() != RecordingEffectMode.AINR)
                 {
-                    needToTurnOffNR = false;
+                    keepNROn = false;
                 }
 
-                if (needToTurnOffNR == false)
+                if (keepNROn == false)
                 {
                     value = 0;
                     _sdkService.SetProperty(_audioUid, "AI_NR_Enable", value);
@@ -347,18 +347,18 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
                             systemMemory = splitWords[2];
                             hardwareCheck = splitWords[4];
 
-                            int periodCharIndex1 = videoMemory.IndexOf(".");
-                            int periodCharIndex2 = systemMemory.IndexOf(".");
+                            int videoPeriodIndex = videoMemory.IndexOf(".");
+                            int systemPeriodIndex = systemMemory.IndexOf(".");
 
-                            if ((periodCharIndex1 != -1) && (periodCharIndex2 != -1))
+                            if ((videoPeriodIndex != -1) && (systemPeriodIndex != -1))
                             {
                                 // Both memory values are cut to one digit after the decimal point.
                                 // For example, "7.96" becomes "7.9".
-                                if ((videoMemory.Length >= (periodCharIndex1 + 2)) && (systemMemory.Length >= (periodCharIndex2 + 2)))
+                                if ((videoMemory.Length >= (videoPeriodIndex + 2)) && (systemMemory.Length >= (systemPeriodIndex + 2)))
                                 {
                                     //Only get 1 digit after the decimal point.
-                                    videoMemory = videoMemory.Substring(0, periodCharIndex1 + 2);
-                                    systemMemory = systemMemory.Substring(0, periodCharIndex2 + 2);
+                                    videoMemory = videoMemory.Substring(0, videoPeriodIndex + 2);
+                                    systemMemory = systemMemory.Substring(0, systemPeriodIndex + 2);
                                 }
                             }
 
@@ -425,9 +425,9 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
         /// </summary>
         public bool IsPitchEstimationDone()
         {
-            int queryCount = ToolsHelper.GetRegistryDataInt(RVC_REG_SUB_KEY, "PitchEstResult");
+            int pitchEstResult = ToolsHelper.GetRegistryDataInt(RVC_REG_SUB_KEY, "PitchEstResult");
 
-            if (queryCount == 0)
+            if (pitchEstResult == 0)
             {
                 return true;
             }

@@ -189,9 +189,9 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
             else
             {
                 double PitchValue = -99;
-                string strtmp = iniMagicVoice2.ReadString(curTarget.ToString() + "PitchValueFloat", "", currentProfileName);
-                if (strtmp != "")
-                    PitchValue = Convert.ToDouble(strtmp);
+                string savedPitch = iniMagicVoice2.ReadString(curTarget.ToString() + "PitchValueFloat", "", currentProfileName);
+                if (savedPitch != "")
+                    PitchValue = Convert.ToDouble(savedPitch);
                 // The saved value has one decimal ("0.#"), so the slider is rounded to match and
                 // compared within 0.05. For example, a saved "3.2" and a slider at 3.2 keep Save
                 // disabled. With no saved value, PitchValue stays -99, which lies outside the

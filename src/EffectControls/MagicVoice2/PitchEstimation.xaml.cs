@@ -70,7 +70,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
 
             if (_sdkService.GetProperty(
                     _audioUid, "VolumeLevelScalar",
-                    out float[] outDatFloat, -1))
+                    out float[] volume, -1))
             {
                 // The slider is set after construction, so this assignment also fires
                 // Volume_ValueChanged and writes the same volume back.
@@ -78,7 +78,7 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
                 {
                     // The SDK stores volume as a 0..1 scalar and the slider uses 0..100; for
                     // example, 0.734 becomes 73.
-                    this.slMasterVolume.Value = Math.Round(outDatFloat[0] * 100);
+                    this.slMasterVolume.Value = Math.Round(volume[0] * 100);
                 }));
             }
         }
@@ -115,12 +115,12 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
             {
                 //<MsgType>.rms.peak.
                 char[] delimiters = { ' ' };
-                string[] bufferReceive = updateMsg.Split(delimiters);
+                string[] msgList = updateMsg.Split(delimiters);
                 // Each message is expected as "[AudioData] rms peak", space separated.
-                if (bufferReceive.Count() < 3)
+                if (msgList.Count() < 3)
                     return;
-                double rms = System.Convert.ToDouble(bufferReceive[1]);
-                double peak = System.Convert.ToDouble(bufferReceive[2]);
+                double rms = System.Convert.ToDouble(msgList[1]);
+                double peak = System.Convert.ToDouble(msgList[2]);
 
                 // Shift existing elements to the left
                 for (int i = 0; i < audioData.Length - 2; i++)
