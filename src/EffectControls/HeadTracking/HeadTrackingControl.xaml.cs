@@ -86,7 +86,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
                             int yaw = (int)double.Parse(messageSplit[2], CultureInfo.InvariantCulture);
                             int pitch = (int)double.Parse(messageSplit[3], CultureInfo.InvariantCulture);
                             int roll = (int)double.Parse(messageSplit[4], CultureInfo.InvariantCulture);
-                            SetHeadTrackingangleProperties(yaw, pitch, roll);
+                            SetHeadTrackingAngleProperties(yaw, pitch, roll);
                         }
                         catch (Exception)
                         {
@@ -114,7 +114,7 @@ namespace ElmeZa.UI.EffectControls.HeadTracking
         private void statusUpdate(string msg)
         {
         }
-        private void SetHeadTrackingangleProperties(int yaw, int pitch, int roll)
+        private void SetHeadTrackingAngleProperties(int yaw, int pitch, int roll)
         {
             // Angles are stored offset by 180, so yaw -90 is sent as 90 and OnRedrawTimeOut
             // subtracts the offset again.

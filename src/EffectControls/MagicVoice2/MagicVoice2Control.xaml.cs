@@ -349,11 +349,11 @@ namespace ElmeZa.UI.EffectControls.MagicVoice2
             }
         }
 
-        private void ScorllLeft_Click(object sender, RoutedEventArgs e)
+        private void ScrollLeft_Click(object sender, RoutedEventArgs e)
         {
         }
 
-        private void ScorllRight_Click(object sender, RoutedEventArgs e)
+        private void ScrollRight_Click(object sender, RoutedEventArgs e)
         {
         }
 

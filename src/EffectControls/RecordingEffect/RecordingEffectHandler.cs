@@ -26,7 +26,7 @@ namespace ElmeZa.UI.EffectControls.RecordingEffect
 
         private string lastErrorString = "";
 
-        private RecordingEffectMode noiseRedunctionMode = RecordingEffectMode.None;
+        private RecordingEffectMode noiseReductionMode = RecordingEffectMode.None;
 
         public RecordingEffectHandler(Guid audioUid)
         {
@@ -153,7 +153,7 @@ namespace ElmeZa.UI.EffectControls.RecordingEffect
                 SetProperty("HD_NR_Enable", inValue);
                 iniRecordingEffect.Write("IsEnabled", "false", "Settings");
             }
-            noiseRedunctionMode = mode;
+            noiseReductionMode = mode;
             return 0;
         }
 
