@@ -80,8 +80,8 @@ namespace ElmeZa.UI.EffectControls
 
         private void Btn_Enable_Click(object sender, RoutedEventArgs e)
         {
-            int mode = (Btn_Enable.IsChecked == true) ? 1 : 0;
-            this._sdkService.SetProperty(_audioUid, propertyName_AudioBrilliant_Enable, mode);
+            int enable = (Btn_Enable.IsChecked == true) ? 1 : 0;
+            this._sdkService.SetProperty(_audioUid, propertyName_AudioBrilliant_Enable, enable);
         }
 
         private void Slider_Level_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)

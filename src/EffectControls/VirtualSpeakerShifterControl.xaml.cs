@@ -192,9 +192,9 @@ namespace ElmeZa.UI.EffectControls
         private void Btn_Enable_Click(object sender, RoutedEventArgs e)
         {
             // An indeterminate (null) check state counts as off.
-            int mode = (Btn_Enable.IsChecked == true) ? 1 : 0;
-            this._sdkService.SetProperty(_audioUid, propertyName_VSS_Enable, mode);
-            if (mode == 1)
+            int enable = (Btn_Enable.IsChecked == true) ? 1 : 0;
+            this._sdkService.SetProperty(_audioUid, propertyName_VSS_Enable, enable);
+            if (enable == 1)
             {
                 //only do spinning when effect is enabled: Manual is special case because no animation registered
                 if (dragMode == DragMode.Clockwise || dragMode == DragMode.CounterClockwise)
@@ -212,7 +212,7 @@ namespace ElmeZa.UI.EffectControls
 
             // The HID status is sent after the SDK property, with the same 0/1 value.
             DriverInstance.getInstance().SetHIDStatusByAudioUid(
-                                            _audioUid, propertyName_VSS_Enable, (byte)mode);
+                                            _audioUid, propertyName_VSS_Enable, (byte)enable);
         }
 
         private void Button_Reset_Click(object sender, RoutedEventArgs e)
@@ -391,7 +391,7 @@ namespace ElmeZa.UI.EffectControls
 
             SpeakerButton button = (sender as SpeakerButton);
 
-            int tagType = Convert.ToInt32(button.Tag.ToString());
+            int spkIndex = Convert.ToInt32(button.Tag.ToString());
 
             // Canvas position of the mouse: the button's Left/Top plus the pointer offset inside
             // the button.
@@ -437,7 +437,7 @@ namespace ElmeZa.UI.EffectControls
             // becomes its snapshot +10.
             if(dragMode == DragMode.ManualClockwise)
             {
-                int dAngle = speakerAngle[tagType] - button.Angle;
+                int dAngle = speakerAngle[spkIndex] - button.Angle;
 
                 DeltaAllSpkAngle(dAngle);
             }

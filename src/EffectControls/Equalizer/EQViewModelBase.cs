@@ -185,11 +185,11 @@ namespace ElmeZa.UI.EffectControls.Equalizer
         {
         }
 
-        private void OnBandChanged(EQBand band, string value)
+        private void OnBandChanged(EQBand band, string property)
         {
             if (_isRefreshing) return;
             string[] names = BandPropertyNames(band.No);
-            switch (value)
+            switch (property)
             {
                 case nameof(EQBand.Gain): _sdkService.SetProperty(_audioUid, names[0], band.Gain); break;
                 case nameof(EQBand.Frequency): _sdkService.SetProperty(_audioUid, names[1], band.Frequency); break;
