@@ -127,15 +127,13 @@ namespace ElmeZa.UI.EffectControls.RecordingEffect
 
 		public void InitPropertyNames()
 		{
-			string[] compressorSliders = CompressorSliders;
-			foreach (string compressorPropertyName in compressorSliders)
+			foreach (string compressorPropertyName in CompressorSliders)
 			{
 				propertyNames.Add(compressorPropertyName);
 			}
-			compressorSliders = CompressorPresetNames;
-			foreach (string compressorPropertyName2 in compressorSliders)
+			foreach (string compressorPresetName in CompressorPresetNames)
 			{
-				propertyNames.Add(compressorPropertyName2);
+				propertyNames.Add(compressorPresetName);
 			}
 		}
 
