@@ -269,7 +269,7 @@ namespace ElmeZa.UI.EffectControls.RecordingEffect
 
 			int value = 0;
 
-			Slider? slider = sender as Slider;
+			Slider slider = sender as Slider;
 			if (slider.Name == "slCompressorThreshold")
 			{
 				// The sliders snap to whole ticks, so this cast loses nothing.
@@ -381,7 +381,7 @@ namespace ElmeZa.UI.EffectControls.RecordingEffect
 
 		private void CompressorPreset_Checked(object sender, RoutedEventArgs e)
 		{
-			RadioButton? radioButton = sender as RadioButton;
+			RadioButton radioButton = sender as RadioButton;
 
 			// Match to preset based on name
 			int i = 0;
