@@ -72,14 +72,14 @@ namespace ElmeZa.UI.ControlWindow.Content
 				{
 					int vid = device.usbVendorID;
 					int pid = device.usbProductID;
-					if (ModelMap.TryGetValue(new ValueTuple<int, int>(vid, pid), out var val))
+					if (ModelMap.TryGetValue(new ValueTuple<int, int>(vid, pid), out var model))
 					{
-						string item = val.Item2;
-						Guid item2 = val.Item3;
-						Guid item3 = val.Item4;
+						string modelName = model.Item2;
+						Guid dongleId = model.Item3;
+						Guid headsetId = model.Item4;
 						deviceVid = vid;
 						devicePid = pid;
-						_adapter = new CM2206Adapter(item, item2, item3);
+						_adapter = new CM2206Adapter(modelName, dongleId, headsetId);
 						break;
 					}
 				}
@@ -98,7 +98,7 @@ namespace ElmeZa.UI.ControlWindow.Content
 		/// </summary>
 		private void FirmwareUpdate_Loaded(object sender, RoutedEventArgs e)
 		{
-			bool flag = false;
+			bool succeeded = false;
 			this.window = Window.GetWindow(this);
 			// EnsureHandle creates the native handle even while the window is hidden, because that
 			// handle is the user data that callbacks are matched against.
@@ -120,36 +120,36 @@ namespace ElmeZa.UI.ControlWindow.Content
 					InitialDirectory = Environment.CurrentDirectory,
 					Filter = this._adapter!.FileDialogFilter
 				};
-				bool? flag2 = openFileDialog.ShowDialog();
+				bool? dialogResult = openFileDialog.ShowDialog();
 				this.window.Activate();
 				this.window.Focus();
 				// A cancelled dialog returns false or null, and both close the window.
-				if (flag2.GetValueOrDefault())
+				if (dialogResult.GetValueOrDefault())
 				{
 					this.fwFullpath = openFileDialog.FileName;
-					string text;
-					if (!this._adapter.TryParseBin(this.fwFullpath, out this.binFile, out text))
+					string parseError;
+					if (!this._adapter.TryParseBin(this.fwFullpath, out this.binFile, out parseError))
 					{
-						FirmwareUpdate.ShowMsg(text ?? "Parse file failed.", "Bin File Error", MessageBoxImage.Hand);
+						FirmwareUpdate.ShowMsg(parseError ?? "Parse file failed.", "Bin File Error", MessageBoxImage.Hand);
 					}
 					else
 					{
-						string text2;
-						if (!this._adapter.TryReadDevice(this.deviceVid, this.devicePid, out this.deviceGuid, out this.devInfo, out text2))
+						string deviceError;
+						if (!this._adapter.TryReadDevice(this.deviceVid, this.devicePid, out this.deviceGuid, out this.devInfo, out deviceError))
 						{
-							FirmwareUpdate.ShowMsg(text2 ?? "Get device info failed.", "Device Error", MessageBoxImage.Exclamation);
+							FirmwareUpdate.ShowMsg(deviceError ?? "Get device info failed.", "Device Error", MessageBoxImage.Exclamation);
 						}
 						else
 						{
 							this.UpdateBinLabels(this.binFile);
 							this.UpdateDevLabels(this.devInfo);
 							this.Button_Update.IsEnabled = true;
-							flag = true;
+							succeeded = true;
 						}
 					}
 				}
 			}
-			if (!flag)
+			if (!succeeded)
 			{
 				this.CloseWindow();
 				return;
@@ -192,11 +192,11 @@ namespace ElmeZa.UI.ControlWindow.Content
 					return;
 				}
 			}
-			string text;
+			string blockingMessage;
 			// A failing pre-check blocks the update and keeps the current progress display.
-			if (!this._adapter.PreUpdateChecks(this.binFile, this.deviceGuid, this.batteryThreshold, this.window, out text))
+			if (!this._adapter.PreUpdateChecks(this.binFile, this.deviceGuid, this.batteryThreshold, this.window, out blockingMessage))
 			{
-				FirmwareUpdate.ShowMsg(text ?? "Pre-check failed.", "Warning", MessageBoxImage.Exclamation);
+				FirmwareUpdate.ShowMsg(blockingMessage ?? "Pre-check failed.", "Warning", MessageBoxImage.Exclamation);
 				return;
 			}
 			this.PgBar.Value = 0.0;
@@ -234,14 +234,14 @@ namespace ElmeZa.UI.ControlWindow.Content
                     subWindow.Btn_Close.IsEnabled = false;
                 }), Array.Empty<object>());
                 CmErr cmErr = CmErr.CE_UpdateError;
-                CmErr cmErr2;
+                CmErr settingsErr;
                 // The callback is registered only for the duration of StartUpdating and cleared
                 // right after it, so progress events arrive only while this update runs.
-                FirmwareUpdateSDK.SetEventSettings(this.CreateEventSettings(true), out cmErr2);
+                FirmwareUpdateSDK.SetEventSettings(this.CreateEventSettings(true), out settingsErr);
                 // StartUpdating blocks this worker thread for up to 120000 ms; cmErr starts as
                 // CE_UpdateError so the failure message shows if the call never sets it.
                 FirmwareUpdateSDK.StartUpdating(this.deviceGuid, this.fwFullpath, 120000, out cmErr);
-                FirmwareUpdateSDK.SetEventSettings(this.CreateEventSettings(false), out cmErr2);
+                FirmwareUpdateSDK.SetEventSettings(this.CreateEventSettings(false), out settingsErr);
                 base.Dispatcher.BeginInvoke(new Action(delegate ()
                 {
                     this.Grid_UpdateWarning.Visibility = Visibility.Hidden;
@@ -274,8 +274,8 @@ namespace ElmeZa.UI.ControlWindow.Content
 			{
 				return;
 			}
-			object obj;
-			if (FirmwareUpdateSDK.ToCSWrappedArray(datType, arrLen, arrDat, out obj))
+			object csArrDat;
+			if (FirmwareUpdateSDK.ToCSWrappedArray(datType, arrLen, arrDat, out csArrDat))
 			{
 				switch (cbType)
 				{
@@ -285,19 +285,19 @@ namespace ElmeZa.UI.ControlWindow.Content
 						// The enum name is split after its first underscore to build a resource
 						// key, e.g. CFUS_Finished gives "Label_UpdatingState_Finished"; if
 						// FindResource throws, the bare suffix is shown.
-						string text = ((CmFirmwareUpdatingState[])obj)[0].ToString();
-						string text2 = text.Substring(text.IndexOf('_') + 1);
+						string stateName = ((CmFirmwareUpdatingState[])csArrDat)[0].ToString();
+						string stateSuffix = stateName.Substring(stateName.IndexOf('_') + 1);
 						try
 						{
-							this.Label_Status.Content = (string)this.FindResource("Label_UpdatingState_" + text2);
+							this.Label_Status.Content = (string)this.FindResource("Label_UpdatingState_" + stateSuffix);
 						}
 						catch
 						{
-							this.Label_Status.Content = text2;
+							this.Label_Status.Content = stateSuffix;
 						}
 						// Only the finished state swaps Update for Done and re-enables the host
 						// window's close button, which the update start disabled.
-						if (((CmFirmwareUpdatingState[])obj)[0] == CmFirmwareUpdatingState.CFUS_Finished)
+						if (((CmFirmwareUpdatingState[])csArrDat)[0] == CmFirmwareUpdatingState.CFUS_Finished)
 						{
 							this.Button_Update.Visibility = Visibility.Hidden;
 							this.Button_Done.Visibility = Visibility.Visible;
@@ -316,7 +316,7 @@ namespace ElmeZa.UI.ControlWindow.Content
 					{
 						// The SDK ratio is a fraction from 0 to 1; 0.425 becomes 42.5 on the bar
 						// and the label truncates it to "42%".
-						this.PgBar.Value = (double)(((float[])obj)[0] * 100f);
+						this.PgBar.Value = ((float[])csArrDat)[0] * 100f;
 						this.Label_Percentage.Content = string.Format("{0}%", (int)this.PgBar.Value);
 					}), Array.Empty<object>());
 					return;
@@ -361,24 +361,23 @@ namespace ElmeZa.UI.ControlWindow.Content
 				{
 					Text = devInfos[0].FirmwareVersion
 				};
-				string text = string.IsNullOrEmpty(devInfos[1].ModelName) ? this.notAvailable : devInfos[1].ModelName;
-				string text2;
+				string rxName = string.IsNullOrEmpty(devInfos[1].ModelName) ? this.notAvailable : devInfos[1].ModelName;
+				string rxFwVer;
 				if (!string.IsNullOrEmpty(devInfos[1].FirmwareVersion) && !(devInfos[1].FirmwareVersion == "0.0.0.0_0000000000"))
 				{
-					text2 = devInfos[1].FirmwareVersion;
+					rxFwVer = devInfos[1].FirmwareVersion;
 				}
 				else
 				{
-					text2 = this.notAvailable;
+					rxFwVer = this.notAvailable;
 				}
-				string text3 = text2;
 				this.Label_DevRxName.Content = new TextBlock
 				{
-					Text = text
+					Text = rxName
 				};
 				this.Label_DevRxFwVer.Content = new TextBlock
 				{
-					Text = text3
+					Text = rxFwVer
 				};
 			}), Array.Empty<object>());
 		}
@@ -406,15 +405,15 @@ namespace ElmeZa.UI.ControlWindow.Content
 		{
             await Task.Run(delegate ()
             {
-                Guid[] array;
+                Guid[] devices;
                 CmErr cmErr;
                 // Reads the battery only when exactly one matching device is found, and writes it
                 // to the console.
-                if (FirmwareUpdateSDK.GetDevices(this.deviceVid, this.devicePid, out array, out cmErr) && array.Length == 1)
+                if (FirmwareUpdateSDK.GetDevices(this.deviceVid, this.devicePid, out devices, out cmErr) && devices.Length == 1)
                 {
-                    float num;
-                    FirmwareUpdateSDK.GetProperty(array[0], "BatteryLevel", out num, out cmErr);
-                    Console.WriteLine(string.Format("BatteryLevel: {0}", num));
+                    float batteryLevel;
+                    FirmwareUpdateSDK.GetProperty(devices[0], "BatteryLevel", out batteryLevel, out cmErr);
+                    Console.WriteLine(string.Format("BatteryLevel: {0}", batteryLevel));
                 }
             });
 		}
@@ -495,35 +494,35 @@ namespace ElmeZa.UI.ControlWindow.Content
 			{
 				bin = default;
 				error = null;
-				Guid[] array;
-				string[] array2;
-				string[] array3;
-				int[] array4;
+				Guid[] projectIds;
+				string[] modelNames;
+				string[] firmwareVersions;
+				int[] firmwareTypes;
 				CmErr cmErr;
-				if (!FirmwareUpdateSDK.GetProperty(path, "ProjectID", out array, out cmErr, new CmFirmwareIC[] { this.Ic }))
+				if (!FirmwareUpdateSDK.GetProperty(path, "ProjectID", out projectIds, out cmErr, new CmFirmwareIC[] { this.Ic }))
 				{
 					error = "ProjectID missing.";
 					return false;
 				}
-				if (!FirmwareUpdateSDK.GetProperty(path, "ModelName", out array2, out cmErr, new CmFirmwareIC[] { this.Ic }))
+				if (!FirmwareUpdateSDK.GetProperty(path, "ModelName", out modelNames, out cmErr, new CmFirmwareIC[] { this.Ic }))
 				{
 					error = "ModelName missing.";
 					return false;
 				}
-				if (!FirmwareUpdateSDK.GetProperty(path, "FirmwareVersion", out array3, out cmErr, new CmFirmwareIC[] { this.Ic }))
+				if (!FirmwareUpdateSDK.GetProperty(path, "FirmwareVersion", out firmwareVersions, out cmErr, new CmFirmwareIC[] { this.Ic }))
 				{
 					error = "FirmwareVersion missing.";
 					return false;
 				}
-				if (!FirmwareUpdateSDK.GetProperty(path, "FirmwareType", out array4, out cmErr, new CmFirmwareIC[] { this.Ic }))
+				if (!FirmwareUpdateSDK.GetProperty(path, "FirmwareType", out firmwareTypes, out cmErr, new CmFirmwareIC[] { this.Ic }))
 				{
 					error = "FirmwareType missing.";
 					return false;
 				}
-				bin.ProjectID = array[0];
-				bin.ModelName = array2[0];
-				bin.FirmwareVersion = array3[0];
-				bin.FirmwareType = array4[0];
+				bin.ProjectID = projectIds[0];
+				bin.ModelName = modelNames[0];
+				bin.FirmwareVersion = firmwareVersions[0];
+				bin.FirmwareType = firmwareTypes[0];
 				// Type 0, an empty project ID or an empty version means the file does not fit this
 				// IC.
 				if (bin.FirmwareType == 0 || bin.ProjectID == Guid.Empty || string.IsNullOrEmpty(bin.FirmwareVersion))
@@ -542,52 +541,52 @@ namespace ElmeZa.UI.ControlWindow.Content
 				deviceGuid = Guid.Empty;
 				devInfos = new List<FirmwareUpdate.FirmwareInfo>();
 				error = null;
-				Guid[] array;
+				Guid[] devices;
 				CmErr cmErr;
-				if (!FirmwareUpdateSDK.GetDevices(vid, pid, out array, out cmErr))
+				if (!FirmwareUpdateSDK.GetDevices(vid, pid, out devices, out cmErr))
 				{
 					error = "GetDevices failed.";
 					return false;
 				}
-				if (array.Length == 0)
+				if (devices.Length == 0)
 				{
 					error = "No device detected.";
 					return false;
 				}
-				if (array.Length > 1)
+				if (devices.Length > 1)
 				{
 					error = "Multiple devices detected.";
 					return false;
 				}
-				deviceGuid = array[0];
-				CmFirmwareType[] array2 = new CmFirmwareType[]
+				deviceGuid = devices[0];
+				CmFirmwareType[] deviceParts = new CmFirmwareType[]
 				{
 					CmFirmwareType.CFT_TXDevice,
 					CmFirmwareType.CFT_RXDevice
 				};
-				Guid[] array3;
-				string[] array4;
-				string[] array5;
-				int[] array6;
-				int num = 0;
+				Guid[] projectIds;
+				string[] modelNames;
+				string[] firmwareVersions;
+				int[] firmwareTypes;
+				int attempt = 0;
 				// Property reads may come back short while the device is settling, so they are
 				// tried up to three times until every array has both the TX and RX entries.
 				do
 				{
-					FirmwareUpdateSDK.GetProperty(deviceGuid, "ProjectID", out array3, out cmErr, array2);
-					FirmwareUpdateSDK.GetProperty(deviceGuid, "ModelName", out array4, out cmErr, array2);
-					FirmwareUpdateSDK.GetProperty(deviceGuid, "FirmwareVersion", out array5, out cmErr, array2);
-					FirmwareUpdateSDK.GetProperty(deviceGuid, "FirmwareType", out array6, out cmErr, array2);
-					if (array3.Length >= 2 && array4.Length >= 2 && array5.Length >= 2 && array6.Length >= 2)
+					FirmwareUpdateSDK.GetProperty(deviceGuid, "ProjectID", out projectIds, out cmErr, deviceParts);
+					FirmwareUpdateSDK.GetProperty(deviceGuid, "ModelName", out modelNames, out cmErr, deviceParts);
+					FirmwareUpdateSDK.GetProperty(deviceGuid, "FirmwareVersion", out firmwareVersions, out cmErr, deviceParts);
+					FirmwareUpdateSDK.GetProperty(deviceGuid, "FirmwareType", out firmwareTypes, out cmErr, deviceParts);
+					if (projectIds.Length >= 2 && modelNames.Length >= 2 && firmwareVersions.Length >= 2 && firmwareTypes.Length >= 2)
 					{
 						break;
 					}
-					num = num + 1;
+					attempt = attempt + 1;
 				}
-				while (num < 3);
+				while (attempt < 3);
 				// After the retries each array must hold exactly two entries, TX then RX, in the
 				// order of the requested firmware types.
-				if (array3.Length != 2 || array4.Length != 2 || array5.Length != 2 || array6.Length != 2)
+				if (projectIds.Length != 2 || modelNames.Length != 2 || firmwareVersions.Length != 2 || firmwareTypes.Length != 2)
 				{
 					error = "Read device properties failed.";
 					return false;
@@ -596,10 +595,10 @@ namespace ElmeZa.UI.ControlWindow.Content
 				{
 					devInfos.Add(new FirmwareUpdate.FirmwareInfo
 					{
-						FirmwareType = array6[i],
-						ProjectID = array3[i],
-						ModelName = array4[i],
-						FirmwareVersion = array5[i]
+						FirmwareType = firmwareTypes[i],
+						ProjectID = projectIds[i],
+						ModelName = modelNames[i],
+						FirmwareVersion = firmwareVersions[i]
 					});
 				}
 				return true;
@@ -611,24 +610,24 @@ namespace ElmeZa.UI.ControlWindow.Content
 				// Only RX (headset) firmware checks the battery; TX updates skip it.
 				if (binInfo.FirmwareType == 3)
 				{
-					int num;
+					int batteryStatus;
 					CmErr cmErr;
-					if (!FirmwareUpdateSDK.GetProperty(deviceGuid, "BatteryStatus", out num, out cmErr))
+					if (!FirmwareUpdateSDK.GetProperty(deviceGuid, "BatteryStatus", out batteryStatus, out cmErr))
 					{
 						blockingMessage = "Read BatteryStatus failed.";
 						return false;
 					}
 					// Battery status 0 means the RX is not connected, and 1 means the level must
 					// be checked; any other status passes without a level check.
-					if (num == 0)
+					if (batteryStatus == 0)
 					{
 						blockingMessage = "Please check if the RX is connected.";
 						return false;
 					}
-					if (num == 1)
+					if (batteryStatus == 1)
 					{
-						float num2;
-						if (!FirmwareUpdateSDK.GetProperty(deviceGuid, "BatteryLevel", out num2, out cmErr))
+						float batteryLevel;
+						if (!FirmwareUpdateSDK.GetProperty(deviceGuid, "BatteryLevel", out batteryLevel, out cmErr))
 						{
 							blockingMessage = "Read BatteryLevel failed.";
 							return false;
@@ -636,7 +635,7 @@ namespace ElmeZa.UI.ControlWindow.Content
 						// The level is a fraction scaled to a whole percent and truncated, so with
 						// a threshold of 30, 0.309 gives 30 and blocks while 0.31 gives 31 and
 						// passes.
-						if ((int)((double)num2 * 100.0) <= batteryThreshold)
+						if ((int)(batteryLevel * 100.0) <= batteryThreshold)
 						{
 							blockingMessage = string.Format("Current battery level is below {0}. Please charge above {1} before updating.", batteryThreshold, batteryThreshold);
 							return false;
@@ -685,24 +684,24 @@ namespace ElmeZa.UI.ControlWindow.Content
 			{
 				bin = default;
 				error = null;
-				Guid[] array;
-				string[] array2;
+				Guid[] projectIds;
+				string[] firmwareVersions;
 				CmErr cmErr;
-				if (!FirmwareUpdateSDK.GetProperty(path, "ProjectID", out array, out cmErr, new CmFirmwareIC[] { this.Ic }))
+				if (!FirmwareUpdateSDK.GetProperty(path, "ProjectID", out projectIds, out cmErr, new CmFirmwareIC[] { this.Ic }))
 				{
 					error = "ProjectID missing.";
 					return false;
 				}
-				if (!FirmwareUpdateSDK.GetProperty(path, "FirmwareVersion", out array2, out cmErr, new CmFirmwareIC[] { this.Ic }))
+				if (!FirmwareUpdateSDK.GetProperty(path, "FirmwareVersion", out firmwareVersions, out cmErr, new CmFirmwareIC[] { this.Ic }))
 				{
 					error = "FirmwareVersion missing.";
 					return false;
 				}
 				// Empty property arrays turn into an empty GUID or version, which the check below
 				// rejects.
-				bin.ProjectID = (array.Length != 0) ? array[0] : Guid.Empty;
+				bin.ProjectID = (projectIds.Length != 0) ? projectIds[0] : Guid.Empty;
 				bin.ModelName = this._modelName;
-				bin.FirmwareVersion = ((array2.Length != 0) ? array2[0] : "");
+				bin.FirmwareVersion = ((firmwareVersions.Length != 0) ? firmwareVersions[0] : "");
 				// A project ID equal to neither GUID gives type 0, which is still accepted, but
 				// such a file then shows no type and is checked against the TX part.
 				bin.FirmwareType = ((bin.ProjectID == this._guidOtaDongle) ? 2 : ((bin.ProjectID == this._guidOtaHeadset) ? 3 : 0));
@@ -719,48 +718,46 @@ namespace ElmeZa.UI.ControlWindow.Content
 				deviceGuid = Guid.Empty;
 				devInfos = new List<FirmwareUpdate.FirmwareInfo>();
 				error = null;
-				Guid[] array;
+				Guid[] devices;
 				CmErr cmErr;
-				if (!FirmwareUpdateSDK.GetDevices(vid, pid, out array, out cmErr))
+				if (!FirmwareUpdateSDK.GetDevices(vid, pid, out devices, out cmErr))
 				{
 					error = "GetDevices failed.";
 					return false;
 				}
-				if (array.Length == 0)
+				if (devices.Length == 0)
 				{
 					error = "No device detected.";
 					return false;
 				}
-				if (array.Length > 1)
+				if (devices.Length > 1)
 				{
 					error = "Multiple devices detected.";
 					return false;
 				}
-				deviceGuid = array[0];
-				CmFirmwareType[] array2 = new CmFirmwareType[]
+				deviceGuid = devices[0];
+				CmFirmwareType[] deviceParts = new CmFirmwareType[]
 				{
 					CmFirmwareType.CFT_TXDevice,
 					CmFirmwareType.CFT_RXDevice
 				};
-				Guid[] array3;
-				string[] array4;
-				int[] array5;
-				int num = 0;
+				Guid[] projectIds;
+				string[] firmwareVersions;
+				int[] firmwareTypes;
+				int attempt = 0;
 				do
 				{
-					FirmwareUpdateSDK.GetProperty(deviceGuid, "ProjectID", out array3, out cmErr, array2);
-					FirmwareUpdateSDK.GetProperty(deviceGuid, "FirmwareVersion", out array4, out cmErr, array2);
-					FirmwareUpdateSDK.GetProperty(deviceGuid, "FirmwareType", out array5, out cmErr, array2);
-					if (array3.Length >= 2 && array4.Length >= 2 && array5.Length >= 2)
+					FirmwareUpdateSDK.GetProperty(deviceGuid, "ProjectID", out projectIds, out cmErr, deviceParts);
+					FirmwareUpdateSDK.GetProperty(deviceGuid, "FirmwareVersion", out firmwareVersions, out cmErr, deviceParts);
+					FirmwareUpdateSDK.GetProperty(deviceGuid, "FirmwareType", out firmwareTypes, out cmErr, deviceParts);
+					if (projectIds.Length >= 2 && firmwareVersions.Length >= 2 && firmwareTypes.Length >= 2)
 					{
 						break;
 					}
-					int num2;
-					num2 = num + 1;
-					num = num2;
+					attempt = attempt + 1;
 				}
-				while (num < 3);
-				if (array3.Length != 2 || array4.Length != 2 || array5.Length != 2)
+				while (attempt < 3);
+				if (projectIds.Length != 2 || firmwareVersions.Length != 2 || firmwareTypes.Length != 2)
 				{
 					error = "Read device properties failed.";
 					return false;
@@ -769,10 +766,10 @@ namespace ElmeZa.UI.ControlWindow.Content
 				{
 					devInfos.Add(new FirmwareUpdate.FirmwareInfo
 					{
-						FirmwareType = array5[i],
-						ProjectID = array3[i],
+						FirmwareType = firmwareTypes[i],
+						ProjectID = projectIds[i],
 						ModelName = this._modelName,
-						FirmwareVersion = array4[i]
+						FirmwareVersion = firmwareVersions[i]
 					});
 				}
 				return true;
@@ -783,27 +780,27 @@ namespace ElmeZa.UI.ControlWindow.Content
 				blockingMessage = null;
 				if (binInfo.FirmwareType == 3)
 				{
-					int num;
+					int batteryStatus;
 					CmErr cmErr;
-					if (!FirmwareUpdateSDK.GetProperty(deviceGuid, "BatteryStatus", out num, out cmErr))
+					if (!FirmwareUpdateSDK.GetProperty(deviceGuid, "BatteryStatus", out batteryStatus, out cmErr))
 					{
 						blockingMessage = "Read BatteryStatus failed.";
 						return false;
 					}
-					if (num == 0)
+					if (batteryStatus == 0)
 					{
 						blockingMessage = "Please check if the RX is connected.";
 						return false;
 					}
-					if (num == 1)
+					if (batteryStatus == 1)
 					{
-						float num2;
-						if (!FirmwareUpdateSDK.GetProperty(deviceGuid, "BatteryLevel", out num2, out cmErr))
+						float batteryLevel;
+						if (!FirmwareUpdateSDK.GetProperty(deviceGuid, "BatteryLevel", out batteryLevel, out cmErr))
 						{
 							blockingMessage = "Read BatteryLevel failed.";
 							return false;
 						}
-						if ((int)((double)num2 * 100.0) <= batteryThreshold)
+						if ((int)(batteryLevel * 100.0) <= batteryThreshold)
 						{
 							blockingMessage = string.Format("Current battery level is below {0}. Please charge above {1} before updating.", batteryThreshold, batteryThreshold);
 							return false;
