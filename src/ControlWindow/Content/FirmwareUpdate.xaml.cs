@@ -166,7 +166,7 @@ namespace ElmeZa.UI.ControlWindow.Content
 			CmErr cmErr;
 			if (!FirmwareUpdateSDK.Deinitialize(out cmErr))
 			{
-				LogHelper.Error("FirmwareUpdateSDK Deinitialize Failed!", false, "FirmwareUpdate_UnLoaded", "C:\\actions-runner-02\\_work\\ElmeZa\\ElmeZa\\ElmeZa.UI\\ControlWindow\\Content\\FirmwareUpdate.xaml.cs");
+				LogHelper.Error("FirmwareUpdateSDK Deinitialize Failed!", false);
 			}
 		}
 

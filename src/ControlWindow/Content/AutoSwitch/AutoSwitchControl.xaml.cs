@@ -22,7 +22,7 @@ namespace ElmeZa.UI.ControlWindow.Content.AutoSwitch
         }
         private void AutoSwitchControl_Loaded(object sender, RoutedEventArgs e)
         {
-            LogHelper.Trace("", "AutoSwitchControl_Loaded", $@"C:\actions-runner-02\_work\ElmeZa\ElmeZa\ElmeZa.UI\ControlWindow\Content\AutoSwitch\AutoSwitchControl.xaml.cs");
+            LogHelper.Trace();
             RefreshPanel();
         }
         private void Button_AddAutoSwitch_Click(object sender, RoutedEventArgs e)
