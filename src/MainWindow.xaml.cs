@@ -130,7 +130,7 @@ namespace ElmeZa.UI
         {
             if (registerHotKeyHelper != null)
             {
-                registerHotKeyHelper!.UnregisterHotKey(hWnd);
+                registerHotKeyHelper.UnregisterHotKey(hWnd);
             }
             _velvoniaSdkService.SetEventSettings(CreateEventSettings(false));
 

@@ -66,11 +66,10 @@ namespace ElmeZa.UI.ControlGraphicEffect
 
         protected override void OnMouseWheel(MouseWheelEventArgs e)
         {
-            double d = e.Delta;
             // Forward rotation gives a positive delta and scrolls left. From lastLocation 300,
             // delta 120 aims at 180; delta -120 with ScrollableWidth 350 gives 420, clamped to
             // 350.
-            double to = lastLocation - d;
+            double to = lastLocation - e.Delta;
 
             ScrollToHorizontalOffset(lastLocation);
 

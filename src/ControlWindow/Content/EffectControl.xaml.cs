@@ -76,9 +76,8 @@ namespace ElmeZa.UI.ControlWindow.Content
             EffectStackPanel.Children.Clear();
             List<Zalrerel.VelvoniaSDK.CmLicenseCategory> EffectList = new();
 
-            var Driver = DriverInstance.getInstance();
             // EffectList is filled by the driver call, and its order sets the order of the panels.
-            Driver.GetOrderedSupportedEffectList(this._devInfo,ref EffectList);
+            DriverInstance.getInstance().GetOrderedSupportedEffectList(this._devInfo,ref EffectList);
 
             if (_devInfo.dataFlow == Zalrerel.VelvoniaSDK.CmDataFlow.CDF_Render)
             {

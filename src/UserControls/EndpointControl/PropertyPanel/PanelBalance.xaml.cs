@@ -142,7 +142,7 @@ public partial class PanelBalance : UserControl
 
     private void InitBalancePanel()
     {
-        int tmpBalance = Convert.ToInt32(_balanceValue) * 5;
+        int tmpBalance = _balanceValue * 5;
         string Balance_RValue = $"{tmpBalance}%";
         string Balance_LValue = $"{100 - tmpBalance}%";
 
@@ -210,7 +210,7 @@ public partial class PanelBalance : UserControl
             else {
                 // Odd channels are scaled by value/10, e.g. value 4 sets them to 40 percent of
                 // master; value 0 silences them.
-                opValue = (float)(_balanceValue / (BalanceTrueRange * 1.0f));
+                opValue = _balanceValue / (BalanceTrueRange * 1.0f);
                 vol[0] *= opValue;
             }
 
