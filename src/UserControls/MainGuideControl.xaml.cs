@@ -32,7 +32,7 @@ namespace ElmeZa.UI.UserControls
         {
             InitializeComponent();
 
-            stepPhase = 1;
+            stepPhase = stepPhaseMin;
         }
 
         private void MainGuideControl_Loaded(object sender, RoutedEventArgs e)

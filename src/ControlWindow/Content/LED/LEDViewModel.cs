@@ -26,11 +26,10 @@ namespace ElmeZa.UI.ControlWindow.Content.LED
         private ElmeZa.UI.Driver.Settings.JsonLEDConfig _jsonLEDConfig;
 
         /// <summary>
-        /// ModeIndex 1 disables the colour controls, and 0 or 3 disable speed. These indexes must
-        /// stay in step with the LEDMode values.
+        /// Sequential disables the colour controls, and Solid or AudioReactive disable speed.
         /// </summary>
-        public bool IsColorControlEnabled => ModeIndex != 1;
-        public bool IsSpeedControlEnabled => ModeIndex != 0 && ModeIndex != 3;
+        public bool IsColorControlEnabled => ModeIndex != (int)LEDMode.Sequential;
+        public bool IsSpeedControlEnabled => ModeIndex != (int)LEDMode.Solid && ModeIndex != (int)LEDMode.AudioReactive;
 
         #region Bindable Properties
 
@@ -210,13 +209,13 @@ namespace ElmeZa.UI.ControlWindow.Content.LED
             // Devices whose string50 contains "201" lose mode 3. A current mode 3 falls back to 0.
             if (string50.Contains("201"))
             {
-                var modeToRemove = AvailableModes.FirstOrDefault(m => m.Value == 3);
+                var modeToRemove = AvailableModes.FirstOrDefault(m => m.Value == (int)LEDMode.AudioReactive);
                 if (modeToRemove != null)
                 {
                     AvailableModes.Remove(modeToRemove);
                 }
-                if (ModeIndex == 3)
-                    ModeIndex = 0;
+                if (ModeIndex == (int)LEDMode.AudioReactive)
+                    ModeIndex = (int)LEDMode.Solid;
             }
         }
         private void Initialize()

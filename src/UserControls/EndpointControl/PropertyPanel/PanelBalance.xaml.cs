@@ -49,13 +49,13 @@ public partial class PanelBalance : UserControl
             _balanceValue = value;
             OnBalanceChanged();
 
-            if (_balanceValue == 10) {
+            if (_balanceValue == BalanceTrueRange) {
                 RefreshBalanceIcon(BalanceStatus.BS_Center);
             }
-            else if (_balanceValue < 10) {
+            else if (_balanceValue < BalanceTrueRange) {
                 RefreshBalanceIcon(BalanceStatus.BS_Left);
             }
-            else if (_balanceValue > 10) {
+            else if (_balanceValue > BalanceTrueRange) {
                 RefreshBalanceIcon(BalanceStatus.BS_Right);
             }
 
@@ -80,7 +80,7 @@ public partial class PanelBalance : UserControl
         InitializeComponent();
 
         _channelCount = channelCount;
-        _balanceValue = 10;
+        _balanceValue = BalanceTrueRange;
         _balanceStatus = BalanceStatus.BS_Center;
     }
 

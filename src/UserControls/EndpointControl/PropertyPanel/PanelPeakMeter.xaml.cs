@@ -184,11 +184,11 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                 _sdkService.GetProperty(_audioUid, "EndpointID", out outEndpointId);
                 int _jackType;
                 _sdkService.GetProperty(_audioUid, "JackType", out _jackType);
-                // Recording starts only for a capture endpoint whose JackType is 2; in every other
-                // case captureDevice stays null.
+                // Recording starts only for a capture endpoint whose JackType is a microphone; in
+                // every other case captureDevice stays null.
                 if (_dataFlow == CmDataFlow.CDF_Capture)
                 {
-                    if (2 == _jackType)
+                    if ((int)CmJackType.CJT_Microphone == _jackType)
                     {
                         if (outEndpointId != "")
                         {
