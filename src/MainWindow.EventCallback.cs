@@ -318,9 +318,9 @@ namespace ElmeZa.UI
                 // 從 DriverInstance 獲取設備列表
                 var deviceList = DriverInstance.getInstance().GetDeviceList();
                 // 從 DriverInstance 加載所有順序
-                var temp = DriverInstance.getInstance().LoadAllOrder();
+                var order = DriverInstance.getInstance().LoadAllOrder();
                 // 如果加載的順序為空
-                if (temp.Count == 0)
+                if (order.Count == 0)
                 {
                     // 遍歷設備列表
                     for (int i = 0; i < deviceList.Count(); i++)
@@ -365,10 +365,10 @@ namespace ElmeZa.UI
                         // 將設備添加到 UI 設備列表
                         epConsoleList.Add(epConsole);
                         // 將當前設備的實例 ID 添加到所有順序中
-                        temp.Add(deviceList[i].instanceID);
+                        order.Add(deviceList[i].instanceID);
                     }
                     // 將所有順序保存到 DriverInstance
-                    DriverInstance.getInstance().SaveAllOrder(temp);
+                    DriverInstance.getInstance().SaveAllOrder(order);
                 }
                 else
                 {
@@ -378,24 +378,24 @@ namespace ElmeZa.UI
                         // 創建一個新的 EndpointConsole 並將設備作為參數傳遞
                         EndpointConsole epConsole = new EndpointConsole(deviceList[i]);
                         // 檢查列表中是否包含設備實例的 ID
-                        if (!temp.Contains(deviceList[i].instanceID))
+                        if (!order.Contains(deviceList[i].instanceID))
                         {
                             // 設置 UI 上的設備顯示順序為列表的元素數量
-                            epConsole.orderInCanvas = temp.Count;
+                            epConsole.orderInCanvas = order.Count;
                             // 將設備實例的 ID 添加到列表中
-                            temp.Add(deviceList[i].instanceID);
+                            order.Add(deviceList[i].instanceID);
                         }
                         else
                         {
                             // 遍歷設備列表
-                            epConsole.orderInCanvas = temp.FindIndex(x => x.Equals(deviceList[i].instanceID));
+                            epConsole.orderInCanvas = order.FindIndex(x => x.Equals(deviceList[i].instanceID));
                         }
 
                         // LoadEndpointShow returns -1 when nothing is stored, 0 for hidden and any
                         // other value for shown. On -1 the license rule decides, and the result is
                         // saved.
-                        int tempInt = DriverInstance.getInstance().LoadEndpointShow(deviceList[i].instanceID);
-                        if (tempInt == -1)
+                        int showState = DriverInstance.getInstance().LoadEndpointShow(deviceList[i].instanceID);
+                        if (showState == -1)
                         {
                             if (deviceList[i].licenseCategoryList.Count > 1)
                             {
@@ -407,7 +407,7 @@ namespace ElmeZa.UI
                             }
                             DriverInstance.getInstance().SaveEndpointShow(epConsole.devInfo.instanceID, epConsole.isShow);
                         }
-                        else if (tempInt == 0)
+                        else if (showState == 0)
                         {
                             epConsole.isShow = false;
                         }
@@ -419,7 +419,7 @@ namespace ElmeZa.UI
                         epConsoleList.Add(epConsole);
                     }
 
-                    DriverInstance.getInstance().SaveAllOrder(temp);
+                    DriverInstance.getInstance().SaveAllOrder(order);
 
                     epConsoleList = epConsoleList.OrderBy(child => child.orderInCanvas).ToList();
                 }
@@ -599,17 +599,17 @@ namespace ElmeZa.UI
 
                     // Writes the new order back by index. Indexes beyond the saved list are
                     // skipped, so the list never grows here.
-                    List<string> temp = DriverInstance.getInstance().LoadAllOrder();
+                    List<string> order = DriverInstance.getInstance().LoadAllOrder();
 
-                    foreach (EndpointConsole test in epConsoleList)
+                    foreach (EndpointConsole listedConsole in epConsoleList)
                     {
-                        if (test.orderInCanvas < temp.Count)
+                        if (listedConsole.orderInCanvas < order.Count)
                         {
-                            temp[test.orderInCanvas] = test.devInfo.instanceID;
+                            order[listedConsole.orderInCanvas] = listedConsole.devInfo.instanceID;
                         }
                     }
 
-                    DriverInstance.getInstance().SaveAllOrder(temp);
+                    DriverInstance.getInstance().SaveAllOrder(order);
                 }
             }
         }

@@ -114,9 +114,9 @@ namespace ElmeZa.UI.ControlWindow
                 var cnt = VisualTreeHelper.GetChildrenCount(Grid_Content);
                 for (int i = 0; i < cnt; i++)
                 {
-                    if (VisualTreeHelper.GetChild(Grid_Content, i) is WindowConstantDefinition.IUsrCtrlProperty groupBox)
+                    if (VisualTreeHelper.GetChild(Grid_Content, i) is WindowConstantDefinition.IUsrCtrlProperty page)
                     {
-                        groupBox.UpdateUI();
+                        page.UpdateUI();
                     }
                 }
             });
@@ -134,9 +134,9 @@ namespace ElmeZa.UI.ControlWindow
                 var cnt = VisualTreeHelper.GetChildrenCount(Grid_Content);
                 for (int i = 0; i < cnt; i++)
                 {
-                    if (VisualTreeHelper.GetChild(Grid_Content, i) is EffectControl effctCtrl)
+                    if (VisualTreeHelper.GetChild(Grid_Content, i) is EffectControl effectControl)
                     {
-                        effctCtrl.UpdateUI(prop);
+                        effectControl.UpdateUI(prop);
                     }
                 }
             });

@@ -41,11 +41,11 @@ namespace ElmeZa.UI.UserControls
         private void AutoSwitchItemControl_Loaded(object sender, RoutedEventArgs e)
         {
             // 載入應用程式 Icon
-            string imagePathUnformat = DriverInstance.getInstance().LoadAutoSwitchIcon(_template.icon);
+            string iconPath = DriverInstance.getInstance().LoadAutoSwitchIcon(_template.icon);
 
             // The icon is shown only when the returned path exists; otherwise the image stays
             // empty.
-            if (File.Exists(imagePathUnformat))
+            if (File.Exists(iconPath))
             {
                 BitmapImage bitmapImage = new BitmapImage();
                 bitmapImage.BeginInit();
@@ -53,7 +53,7 @@ namespace ElmeZa.UI.UserControls
                 // afterwards, and IgnoreImageCache picks up a replaced icon at the same path.
                 bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
                 bitmapImage.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-                bitmapImage.UriSource = new Uri(imagePathUnformat, UriKind.Absolute);
+                bitmapImage.UriSource = new Uri(iconPath, UriKind.Absolute);
                 bitmapImage.EndInit();
                 // Freezing makes the bitmap read-only and usable from any thread.
                 bitmapImage.Freeze();

@@ -129,9 +129,9 @@ namespace ElmeZa.UI.UserControls
             {
                 // If the read fails the box stays unchecked; only a value of exactly 1 counts as
                 // on.
-                if (sdkService.GetProperty(AudioEndpointUID, propertyKeyName, out int b))
+                if (sdkService.GetProperty(AudioEndpointUID, propertyKeyName, out int state))
                 {
-                    isChecked = (b == 1);
+                    isChecked = (state == 1);
                 }
             }
             else if (EffectType == EffectSwitchType.MagicVoice2)

@@ -34,11 +34,11 @@ namespace ElmeZa.UI.UserControls
             controllerDisplayName = devInfo.controllerDisplayName;
             // Without an existing console for this endpoint IsAdded stays false. This relies on
             // the application's main window being a MainWindow.
-            EndpointConsole _destinCostF = MW.GetEndpointConsole(_devInfo.audEndptUID);
-            if (_destinCostF != null) {
+            EndpointConsole epConsole = MW.GetEndpointConsole(_devInfo.audEndptUID);
+            if (epConsole != null) {
                 // IsAdded is read once at construction; the binding does not see later changes to
                 // the console's visibility.
-                IsAdded = _destinCostF.isShow;
+                IsAdded = epConsole.isShow;
             }
         }
 

@@ -239,16 +239,16 @@ public partial class EndpointConsole : UserControl
     #region Drag Event
     private bool isMouseDown = false;
     private double startPosition;
-    private int leftBorder;
+    private int grabOffset;
 
     /// <summary>
-    /// leftBorder is the grab offset inside the card. Subtracting it keeps the grabbed point under
-    /// the cursor, e.g. grab at X=30 and cursor now at X=42 moves the card 12 right.
+    /// grabOffset is the grab point's X inside the card. Subtracting it keeps the grabbed point
+    /// under the cursor, e.g. grab at X=30 and cursor now at X=42 moves the card 12 right.
     /// </summary>
     private void Grid_DragArea_PreviewMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
     {
         if (isMouseDown) {
-            Canvas.SetLeft(this, Canvas.GetLeft(this) + e.GetPosition(this).X - leftBorder);
+            Canvas.SetLeft(this, Canvas.GetLeft(this) + e.GetPosition(this).X - grabOffset);
             // The distance from the drag start, not from the last move, is reported, so the window
             // can decide the new order from the total shift.
             MW.OnEndpointConsoleOrderdChanged(this, Canvas.GetLeft(this) - startPosition);
@@ -268,7 +268,7 @@ public partial class EndpointConsole : UserControl
         Panel.SetZIndex(this, 1);
 
         System.Windows.Point p = e.GetPosition(this);
-        leftBorder = Convert.ToInt32(p.X);
+        grabOffset = Convert.ToInt32(p.X);
 
         MW.OnEndpointConsoleMoved();
         // Set last, after capture and grab offset are ready, so a move event never sees a half

@@ -126,16 +126,16 @@ namespace ElmeZa.UI.ControlWindow.Content.LED
             {
                 var pos = e.GetPosition(Img_ColorBrush);
 
-                var hopeWidth = Math.Max(1, Img_ColorBrush.ActualWidth);
-                var hopeHeight = Math.Max(1, Img_ColorBrush.ActualHeight);
+                var imageWidth = Math.Max(1, Img_ColorBrush.ActualWidth);
+                var imageHeight = Math.Max(1, Img_ColorBrush.ActualHeight);
 
                 // The pointer is clamped to the image so that a drag off the edge still gives a
                 // valid hue and saturation.
-                var clampedX = Math.Max(0, Math.Min(hopeWidth - 1, pos.X));
-                var clampedY = Math.Max(0, Math.Min(hopeHeight - 1, pos.Y));
+                var clampedX = Math.Max(0, Math.Min(imageWidth - 1, pos.X));
+                var clampedY = Math.Max(0, Math.Min(imageHeight - 1, pos.Y));
 
-                var hue = clampedX / hopeWidth * 360.0;
-                var saturation = 1.0 - (clampedY / hopeHeight);
+                var hue = clampedX / imageWidth * 360.0;
+                var saturation = 1.0 - (clampedY / imageHeight);
 
                 var selectedColor = _colorHelper.HslToColor(hue, saturation, FixedLightness);
                 // Setting SelectedColor triggers OnSelectedColorChanged, which moves the crosshair

@@ -64,19 +64,19 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
             {
                 foreach (object entry in StackPanel_EffectButtonList.Children)
                 {
-                    if (entry is EffectSwitchControl de)
+                    if (entry is EffectSwitchControl effectSwitch)
                     {
-                        if (de.EffectType == EffectSwitchType.GenericEffect)
+                        if (effectSwitch.EffectType == EffectSwitchType.GenericEffect)
                         {
-                            if (de.PropertyName().CompareTo(propName) == 0)
+                            if (effectSwitch.PropertyName().CompareTo(propName) == 0)
                             {
-                                de.RefreshEffect();
+                                effectSwitch.RefreshEffect();
                             }
                         }
                         else
                         {
                             /// 剩下RecordingEffect & MagicVoice2
-                            de.RefreshEffect();
+                            effectSwitch.RefreshEffect();
                         }
                     }
                 }
@@ -92,9 +92,9 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                                 {
                                     foreach (object entry in StackPanel_EffectButtonList.Children)
                                     {
-                                        if (entry is EffectSwitchControl de)
+                                        if (entry is EffectSwitchControl effectSwitch)
                                         {
-                                            de.RefeshLang();
+                                            effectSwitch.RefeshLang();
                                         }
                                     }
                                 }
