@@ -507,7 +507,7 @@ namespace ElmeZa.UI
         /// edge. The other consoles snap to the grid, and the console being dragged keeps its
         /// pointer position.
         /// </summary>
-        public void OnEndpointConsoleOrderdChanged(EndpointConsole epConsole, double movedPixel)
+        public void OnEndpointConsoleOrderChanged(EndpointConsole epConsole, double movedPixel)
         {
             if (tempConsoleList.Contains(epConsole))
             {

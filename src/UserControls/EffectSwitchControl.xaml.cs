@@ -11,7 +11,7 @@ using ElmeZa.UI.Helpers;
 namespace ElmeZa.UI.UserControls
 {
     /// <summary>
-    /// EffectSSwitchControl.xaml 的互動邏輯
+    /// EffectSwitchControl.xaml 的互動邏輯
     /// </summary>
     public partial class EffectSwitchControl : UserControl
     {
@@ -68,11 +68,11 @@ namespace ElmeZa.UI.UserControls
                 iniRecordingEffect = DriverInstance.getInstance().iniRecordingEffect;
             }
 
-            RefeshLang();
+            RefreshLang();
             RefreshEffect();
         }
 
-        public void RefeshLang()
+        public void RefreshLang()
         {
             string effectName = "";
             string effectToolTip = "";

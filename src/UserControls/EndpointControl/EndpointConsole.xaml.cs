@@ -251,7 +251,7 @@ public partial class EndpointConsole : UserControl
             Canvas.SetLeft(this, Canvas.GetLeft(this) + e.GetPosition(this).X - grabOffset);
             // The distance from the drag start, not from the last move, is reported, so the window
             // can decide the new order from the total shift.
-            MW.OnEndpointConsoleOrderdChanged(this, Canvas.GetLeft(this) - startPosition);
+            MW.OnEndpointConsoleOrderChanged(this, Canvas.GetLeft(this) - startPosition);
             Console.WriteLine($"MouseMove: {Canvas.GetLeft(this) - startPosition}");
         }
     }

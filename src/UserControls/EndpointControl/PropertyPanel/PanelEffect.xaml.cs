@@ -94,7 +94,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                                     {
                                         if (entry is EffectSwitchControl effectSwitch)
                                         {
-                                            effectSwitch.RefeshLang();
+                                            effectSwitch.RefreshLang();
                                         }
                                     }
                                 }
@@ -180,7 +180,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
 
             if (this._jackDev.licenseCategoryList.Count > 1)
             {
-                Rect_EffectPanel_Disbale.Visibility = Visibility.Hidden;
+                Rect_EffectPanel_Disable.Visibility = Visibility.Hidden;
                 this._isEffectPanelEnabled = true;
                 /// 通常設備是現場插拔 因此Effect的欄位都會很亂
                 /// 考慮到引擎的功能支援 lincense支援的狀況會不停的讓Effect按鈕調整
@@ -252,7 +252,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
             }
             else
             {
-                Rect_EffectPanel_Disbale.Visibility = Visibility.Visible;
+                Rect_EffectPanel_Disable.Visibility = Visibility.Visible;
                 this._isEffectPanelEnabled = false;
             }
         }

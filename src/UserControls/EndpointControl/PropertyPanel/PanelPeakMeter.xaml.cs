@@ -157,7 +157,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
         /// </summary>
         /// <param name="endpointID"></param>
         /// <returns></returns>
-        MMDevice getCaptureDevivceByEndpointId(string endpointID)
+        MMDevice getCaptureDeviceByEndpointId(string endpointID)
         {
             // Only active capture endpoints are searched, and IDs are compared case-insensitively.
             var endpoints = new MMDeviceEnumerator().EnumerateAudioEndPoints(NAudio.CoreAudioApi.DataFlow.Capture, DeviceState.Active).ToArray();
@@ -192,7 +192,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                     {
                         if (outEndpointId != "")
                         {
-                            var device = getCaptureDevivceByEndpointId(outEndpointId);
+                            var device = getCaptureDeviceByEndpointId(outEndpointId);
                             if (device != null)
                             {
                                 captureDevice = new NAudio.CoreAudioApi.WasapiCapture(device);
