@@ -372,12 +372,11 @@ namespace ElmeZa.UI
         {
             // With doReg false both the callback and the handle are cleared. The dispatcher checks
             // for a zero UserData and returns early.
-            EventSettings evtSets = new EventSettings
+            return new EventSettings
             {
                 Callback = doReg ? EventCallbackFuncPtr : null,
                 UserData = doReg ? hWnd : IntPtr.Zero
             };
-            return evtSets;
         }
 
         /// <summary>
