@@ -27,24 +27,24 @@ namespace ElmeZa.UI.UserControls
             {
                 if (propName == null)
                 {
-                    foreach (var obj in Grid_Content.Children)
+                    foreach (var child in Grid_Content.Children)
                     {
-                        if (obj is IUsrCtrlProperty e)
+                        if (child is IUsrCtrlProperty effectPanel)
                         {
-                            e.RefreshAllControls();
+                            effectPanel.RefreshAllControls();
                         }
                     }
                     return;
                 }
                 else
                 {
-                    foreach (var obj in Grid_Content.Children)
+                    foreach (var child in Grid_Content.Children)
                     {
                         // Only the first child that lists this property is refreshed; later
                         // matches are skipped by the return.
-                        if (obj is IUsrCtrlProperty e && e.propertyNames.Contains(propName))
+                        if (child is IUsrCtrlProperty effectPanel && effectPanel.propertyNames.Contains(propName))
                         {
-                            e.RefreshAllControls();
+                            effectPanel.RefreshAllControls();
                             return;
                         }
                     }
