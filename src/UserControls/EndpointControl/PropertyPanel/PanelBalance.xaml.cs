@@ -39,7 +39,7 @@ public partial class PanelBalance : UserControl
     }
 
     /// <summary>
-    /// Value ​​of the Balance slider (0 ~ 20, default 10).
+    /// Value of the Balance slider (0 ~ 20, default 10).
     /// </summary>
     private int BalanceValue
     {
