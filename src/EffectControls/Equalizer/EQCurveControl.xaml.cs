@@ -331,7 +331,7 @@ namespace ElmeZa.UI.EffectControls.Equalizer
             Zalrerel.CmResoDots.CmEqBandParam[] eqBandParams = bandSettings.ToCmEqBandParams();
 
             // Check Eq Band Parame Count 
-            if( eqBandParams.Length != 10 )
+            if( eqBandParams.Length != Zalrerel.CmResoDots.CmEqBandParamLength )
             {
                 LogHelper.Error("Invalid EQ Data");
 
@@ -339,7 +339,7 @@ namespace ElmeZa.UI.EffectControls.Equalizer
             }
 
             // Create Cm Eq Curve (500 DataPoints)
-            var eqCurves = new Zalrerel.CmResoDots.CmEqCurve[500];
+            var eqCurves = new Zalrerel.CmResoDots.CmEqCurve[Zalrerel.CmResoDots.CmEqCurveLength];
 
             // Calcuate Eq Curve
             Zalrerel.CmResoDots.CalculateEQCurve(bandSettings.SamplingRate, eqBandParams, ref eqCurves);
